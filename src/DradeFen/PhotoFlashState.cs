@@ -1,0 +1,11 @@
+namespace DradeFen
+{
+	public enum PhotoFlashState
+	{
+		Unknown,
+		Black,
+		White,
+		Fade,
+		Complete
+	}
+}

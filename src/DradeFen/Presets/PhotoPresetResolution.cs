@@ -1,0 +1,8 @@
+namespace DradeFen.Presets
+{
+	public enum PhotoPresetResolution
+	{
+		High,
+		Low
+	}
+}

@@ -1,0 +1,10 @@
+namespace GaldaRio
+{
+	public enum EdgeType
+	{
+        Top,
+        Left,
+        Bottom,
+        Right
+	}
+}

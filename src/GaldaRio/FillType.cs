@@ -1,0 +1,8 @@
+namespace GaldaRio
+{
+    public enum FillType
+    {
+        None,
+        Fill
+    }
+}

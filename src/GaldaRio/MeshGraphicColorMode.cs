@@ -1,0 +1,8 @@
+namespace GaldaRio
+{
+	public enum MeshGraphicColorMode
+	{
+		Color,
+		VertexColor
+	}
+}

@@ -1,0 +1,10 @@
+namespace GaldaRio
+{
+	public enum MeshGraphicScaleMode
+	{
+		None,
+		AspectFill,
+		AspectFit,
+		Fill
+	}
+}

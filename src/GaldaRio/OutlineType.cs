@@ -1,0 +1,9 @@
+namespace GaldaRio
+{
+    public enum OutlineType
+    {
+        None,
+        Outer,
+        Inner
+    }
+}

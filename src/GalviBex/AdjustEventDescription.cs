@@ -1,0 +1,13 @@
+using System;
+using UnityEngine;
+
+
+namespace GalviBex
+{
+    [Serializable]
+    public struct AdjustEventDescription
+    {
+        public string eventName;
+        public string eventToken;
+    }
+}

@@ -1,0 +1,9 @@
+namespace GalviBex
+{
+    public enum AnalyticsMode
+    {
+        Disabled,
+        Development,
+        Production
+    }
+}

@@ -1,0 +1,11 @@
+namespace GalviBex
+{
+    public enum ContentAnimationDirection
+    {
+        None,
+        Right,
+        Down,
+        Left,
+        Up
+    }
+}

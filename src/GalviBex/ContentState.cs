@@ -1,0 +1,11 @@
+namespace GalviBex
+{
+    public enum ContentState
+    {
+        Unknown,
+        TurnOn,
+        On,
+        TurnOff,
+        Off,
+    }
+}

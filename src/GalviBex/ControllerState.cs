@@ -1,0 +1,12 @@
+namespace GalviBex
+{
+    public enum ControllerState
+    {
+        Unknown,
+        Started,
+        SceneWillAppear,
+        SceneDidAppear,
+        SceneWillDisappear,
+        SceneDidDisappear,
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalviBex
+{
+    public enum ParentsState
+    {
+        Unknown,
+        Loading,
+        Complete,
+        Error
+    }
+}

@@ -1,0 +1,10 @@
+namespace GalviBex
+{
+    public enum PromoState
+    {
+        Unknown,
+        Loading,
+        Complete,
+        Error
+    }
+}

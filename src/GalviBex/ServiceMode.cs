@@ -1,0 +1,10 @@
+namespace GalviBex
+{
+    public enum ServiceMode
+    {
+        Disabled,
+        Development,
+        Staging,
+        Production
+    }
+}

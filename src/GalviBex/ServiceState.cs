@@ -1,0 +1,10 @@
+namespace GalviBex
+{
+    public enum ServiceState
+    {
+        Unknown,
+        Loading,
+        Complete,
+        Error
+    }
+}

@@ -1,0 +1,8 @@
+namespace IxneTro
+{
+    public enum MeshLoadOperationSortOrder
+    {
+        Descending,
+        Ascending
+    }
+}

@@ -1,0 +1,10 @@
+namespace IxneTro
+{
+    public enum MeshLoadOperationState
+    {
+        Unknown,
+        Running,
+        Cancelled,
+        Done
+    }
+}

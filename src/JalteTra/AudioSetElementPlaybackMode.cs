@@ -1,0 +1,8 @@
+namespace JalteTra
+{
+    public enum AudioSetElementPlaybackMode
+    {
+        PlayOnce,
+        Loop
+    }
+}

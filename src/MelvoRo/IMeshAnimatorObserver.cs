@@ -1,0 +1,9 @@
+namespace MelvoRo
+{
+	public interface IMeshAnimatorObserver
+	{
+		void OnMeshAnimatorJump( MeshAnimator animator );
+		void OnMeshAnimatorPlay( MeshAnimator animator );
+		void OnMeshAnimatorStop( MeshAnimator animator );
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+namespace MelvoRo
+{
+	public interface IMeshAnimatorSource
+	{
+		MeshAnimation Animation { get; }
+	}
+}

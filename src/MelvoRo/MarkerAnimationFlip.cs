@@ -1,0 +1,9 @@
+namespace MelvoRo
+{
+    public enum MarkerAnimationFlip
+    {
+        None,
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,8 @@
+namespace MelvoRo
+{
+	public enum MeshAnimatorDirection
+	{
+		Forward,
+		Reverse
+	}
+}

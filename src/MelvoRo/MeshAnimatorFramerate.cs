@@ -1,0 +1,8 @@
+namespace MelvoRo
+{
+	public enum MeshAnimatorFramerate
+	{
+		Variable,
+		Fixed
+	}
+}

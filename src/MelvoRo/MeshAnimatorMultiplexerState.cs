@@ -1,0 +1,9 @@
+namespace MelvoRo
+{
+    public enum MeshAnimatorMultiplexerState
+    {
+        Unknown,
+        Generate,
+        Ready
+    }
+}

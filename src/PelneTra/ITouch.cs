@@ -1,0 +1,11 @@
+using UnityEngine;
+
+
+namespace PelneTra
+{
+    public interface ITouch
+    {
+        TouchPhase Phase { get; }
+        Vector2 Position { get; }
+    }
+}

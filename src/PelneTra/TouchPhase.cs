@@ -1,0 +1,11 @@
+namespace PelneTra
+{
+    public enum TouchPhase
+    {
+        Began,
+        Moved,
+        Stationary,
+        Ended,
+        Cancelled
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+
+namespace RenvoLia
+{
+    public enum Environment
+    {
+        Production,
+        Staging,
+        Development,
+    }
+}

@@ -1,0 +1,177 @@
+using UnityEngine;
+using MelvoRo;
+
+namespace RoadTrip.Driving.Interactive
+{
+  public class Balloon : MonoBehaviour
+  {
+
+    protected enum State
+    {
+      Unknown = 0,
+      Idle = 1,
+      Hit = 2,
+      Die = 3,
+    };
+
+    [SerializeField]
+    protected float m_reactionDistance;
+    protected float ReactionDistance
+    {
+      get
+      {
+        return m_reactionDistance;
+      }
+    }
+
+    protected State CurrentState { get; set; }
+
+    protected float CurrentStateStartTime { get; set; }
+
+    private Transform m_transform;
+    public Transform Transform
+    {
+      get
+      {
+        if (!m_transform)
+        {
+          m_transform = GetComponent<Transform>();
+        }
+        return m_transform;
+      }
+    }
+
+    private MelvoRo.MeshAnimatorMultiplexer m_animationMux;
+    public MelvoRo.MeshAnimatorMultiplexer AnimationMux
+    {
+      get
+      {
+        if (!m_animationMux)
+        {
+          m_animationMux = gameObject.GetComponentInChildren<MelvoRo.MeshAnimatorMultiplexer>();
+        }
+        return m_animationMux;
+      }
+    }
+    private const string ANIM_LOOP = "Idle";
+    private const string ANIM_HIT = "Hit";
+    protected MelvoRo.MeshAnimator CurrentAnimator { get; set; }
+
+    private JalteTra.AudioSet m_AudioSet;
+    public JalteTra.AudioSet AudioSet {
+      get {
+        m_AudioSet = m_AudioSet ?? gameObject.GetComponentInChildren<JalteTra.AudioSet>();
+        return m_AudioSet;
+      }
+    }
+
+    private void Reset()
+    {
+      m_reactionDistance = 1.0f;
+    }
+
+    private PelneTra.TouchArea m_touchArea;
+    public PelneTra.TouchArea TouchArea
+    {
+      get
+      {
+        if (!m_touchArea)
+        {
+          m_touchArea = gameObject.GetComponent<PelneTra.TouchArea>();
+          if (!m_touchArea)
+          {
+            m_touchArea = gameObject.AddComponent<PelneTra.TouchArea>();
+            m_touchArea.Camera = Camera.main;
+            m_touchArea.TouchAnywhere = false;
+            m_touchArea.UseRendererBounds = true;
+            m_touchArea.UseUnboundTouches = false;
+            m_touchArea.Priority = 10;
+            PelneTra.TouchAreaObserver observer = gameObject.AddComponent<PelneTra.TouchAreaObserver>();
+            observer.TouchDownDelegate = OnTouchDown;
+          }
+        }
+        return m_touchArea;
+      }
+    }
+
+    void Update()
+    {
+      switch (CurrentState)
+      {
+        case State.Unknown:
+          SetState(State.Idle);
+          break;
+        case State.Idle:
+          if (VehicleController.Current)
+          {
+            if (((Vector2)VehicleController.Current.Body.VehicleTransform.position - (Vector2)Transform.position).sqrMagnitude < ReactionDistance * ReactionDistance)
+            {
+              SetState(State.Hit);
+            }
+          }
+          break;
+        case State.Hit:
+          if (CurrentAnimator.IsComplete)
+          {
+            SetState(State.Die);
+          }
+          break;
+      }
+    }
+
+    // change state
+    private void SetState(State newState)
+    {
+      if (newState == CurrentState)
+      {
+        return;
+      }
+
+      CurrentState = newState;
+      CurrentStateStartTime = Time.time;
+      switch (CurrentState)
+      {
+        case State.Unknown:
+          break;
+        case State.Idle:
+          TouchArea.enabled = true;
+          CurrentAnimator = AnimationMux.GetAnimator(ANIM_LOOP);
+          AnimationMux.Solo(CurrentAnimator);
+          break;
+        case State.Hit:
+          // Handle balloon pop audio
+          AudioSet.Play("Pop");
+          CurrentAnimator = AnimationMux.GetAnimator(ANIM_HIT);
+          AnimationMux.Solo(CurrentAnimator);
+          break;
+
+        case State.Die:
+          Destroy(gameObject);
+          break;
+        default:
+          break;
+      }
+    }
+
+    private void OnTouchDown(PelneTra.TouchArea touchArea, PelneTra.Touch touch)
+    {
+      switch (CurrentState)
+      {
+        case State.Unknown:
+          break;
+        case State.Idle:
+          SetState(State.Hit);
+          break;
+        case State.Hit:
+          // Handle balloon pop audio
+          AudioSet.Play("Pop");
+          SetState(State.Die);
+          break;
+        case State.Die:
+          break;
+        default:
+          break;
+      }
+    }
+  }
+}

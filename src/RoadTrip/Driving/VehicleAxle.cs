@@ -1,0 +1,9 @@
+using PelneTra;
+using UnityEngine;
+
+namespace RoadTrip.Driving 
+{
+	public class VehicleAxle : MonoBehaviour
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace RoadTrip.Driving {
+	public class VehicleMask : MonoBehaviour {
+	}
+}

@@ -1,0 +1,9 @@
+using System.Diagnostics.CodeAnalysis;
+using UnityEngine;
+
+namespace RoadTrip.Map
+{
+    public class Location : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RoadTrip.PitStop.Wash
+{
+    public interface IPooledObject
+    {
+        GameObjectPool GameObjectPool { set; }
+
+        void Destroy();
+    }
+}

@@ -1,0 +1,9 @@
+namespace RoadTrip.Promo
+{
+    public enum AgeVerificationStatus
+    {
+        Unknown,
+        Pass,
+        Fail
+    }
+}

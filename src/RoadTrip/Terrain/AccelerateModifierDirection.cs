@@ -1,0 +1,10 @@
+namespace RoadTrip.Terrain
+{
+    public enum AccelerateModifierDirection
+    {
+        None,
+        Any,
+        Left,
+        Right
+    }
+}

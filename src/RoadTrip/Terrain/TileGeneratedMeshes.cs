@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace RoadTrip.Terrain
+{
+    public class TileGeneratedMeshes : ScriptableObject
+	{
+
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolsaRel.Resources
+{
+    public interface IResourceReference
+    {
+        string Guid { get; }
+        string AssetBundleName { get; }
+        string AssetPath { get; }
+        string ResourcePath { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolsaRel.Resources
+{
+    public enum ResourceMapMode
+    {
+        Editor,
+        Player
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolsaRel.Scenes
+{
+    public enum SceneMapMode
+    {
+        Editor,
+        Player
+    }
+}

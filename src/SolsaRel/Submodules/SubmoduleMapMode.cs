@@ -1,0 +1,12 @@
+using System;
+
+
+namespace SolsaRel.Submodules
+{
+    [Serializable]
+    public enum SubmoduleMapMode
+    {
+        Editor,
+        Player
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace TalsaVio
+{
+    public enum GradientOrientation
+    {
+        Horizontal, 
+        Vertical
+    }
+}

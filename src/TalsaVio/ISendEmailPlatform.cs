@@ -1,0 +1,10 @@
+using MiroVia;
+
+
+namespace TalsaVio
+{
+    internal interface ISendEmailPlatform
+    {
+        void SendEmailWithBugReport( string recipientEmail, string title, string body, BugReport report );
+    }
+}

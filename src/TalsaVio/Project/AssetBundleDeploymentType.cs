@@ -1,0 +1,13 @@
+using System;
+
+
+namespace TalsaVio.Project
+{
+    [Serializable]
+    public enum AssetBundleDeploymentType
+    {
+        Unknown,
+        Local,
+        Remote
+    }
+}

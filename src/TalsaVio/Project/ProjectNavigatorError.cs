@@ -1,0 +1,12 @@
+namespace TalsaVio.Project
+{
+    public enum ProjectNavigatorError
+    {
+        None,
+        OdrLoadingCancelled,
+        OdrErrorNoWiFi,
+        OdrErrorNoInternet,
+        OdrErrorUnknown,
+        LowDiskSpace
+    }
+}

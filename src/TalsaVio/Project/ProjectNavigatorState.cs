@@ -1,0 +1,13 @@
+namespace TalsaVio.Project
+{
+    public enum ProjectNavigatorState
+    {
+        Unknown,
+        Project,
+        NavigateToContent,
+        Content,
+        NavigateToProject,
+        NavigateToError,
+        Error
+    }
+}

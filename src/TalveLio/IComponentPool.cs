@@ -1,0 +1,9 @@
+namespace TalveLio
+{
+    public interface IComponentPool
+    {
+        void Cleanup( IComponentPoolElement element );
+        IComponentPoolElement Depool();
+        void Repool( IComponentPoolElement element );
+    }
+}

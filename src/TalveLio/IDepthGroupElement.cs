@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+namespace TalveLio
+{
+    public interface IDepthGroupElement
+    {
+        DepthGroup DepthGroup       { get; set; }
+
+        Transform Transform         { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TalveLio
+{
+	public interface IPooledObject
+	{
+        GameObjectPool GameObjectPool { set; }
+
+        void Destroy();
+	}
+}

@@ -1,0 +1,8 @@
+namespace TalveLio
+{
+    public struct Polar
+    {
+        public float Radius;
+        public float Theta;
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZenneVex
+{
+    public interface IOverlayElement
+    {
+        OverlayType OverlayType { get; }
+
+        void Activate();
+        void Deactivate();
+    }
+}

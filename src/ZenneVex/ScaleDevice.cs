@@ -1,0 +1,9 @@
+namespace ZenneVex
+{
+	public enum ScaleDevice
+	{
+		Unknown,
+		Phone,
+		Tablet
+	}
+}

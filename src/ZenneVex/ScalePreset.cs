@@ -1,0 +1,10 @@
+namespace ZenneVex
+{
+	public enum ScalePreset
+	{
+		None,
+		Phone,
+		Tablet,
+		Custom
+	}
+}
