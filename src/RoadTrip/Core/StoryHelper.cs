@@ -42,11 +42,11 @@ namespace RoadTrip.Core
                 {
                     StoryManager.Instance.Character = Character;
                 }
-                if (StoryManager.Instance.Location == LocationType.Unknown)
+                if (StoryManager.Instance.Location == LocationType.NONE)
                 {
                     StoryManager.Instance.Location = Location;
                 }
-                if (StoryManager.Instance.Vehicle == VehicleType.Unknown)
+                if (StoryManager.Instance.Vehicle == VehicleType.None)
                 {
                     StoryManager.Instance.Vehicle = Vehicle;
                 }

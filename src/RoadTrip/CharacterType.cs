@@ -1,0 +1,11 @@
+namespace RoadTrip
+{
+    public enum CharacterType
+    {
+        Unknown,
+        Bear,
+        Bird,
+        Cat,
+        Dog
+    }
+}

@@ -1,0 +1,8 @@
+namespace RoadTrip.Core
+{
+    public enum StoryManagerState
+    {
+        Unknown,
+        Quit
+    }
+}

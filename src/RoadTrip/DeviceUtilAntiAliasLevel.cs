@@ -1,0 +1,7 @@
+namespace RoadTrip
+{
+    public enum DeviceUtilAntiAliasLevel
+    {
+        High
+    }
+}

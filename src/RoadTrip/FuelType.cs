@@ -1,0 +1,9 @@
+namespace RoadTrip
+{
+    public enum FuelType
+    {
+        Gas,
+        Premium,
+        Diesel
+    }
+}

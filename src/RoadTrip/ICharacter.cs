@@ -1,0 +1,7 @@
+namespace RoadTrip
+{
+    public interface ICharacter
+    {
+        CharacterType CharacterType { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RoadTrip
+{
+    public interface ILocation
+    {
+        LocationType LocationType { get; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace RoadTrip
+{
+    public interface IVehicle
+    {
+        VehicleType Type { get; }
+        FuelType FuelType { get; }
+    }
+}

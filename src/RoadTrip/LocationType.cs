@@ -1,0 +1,11 @@
+namespace RoadTrip
+{
+    public enum LocationType
+    {
+        NONE,
+        Japan,
+        Canada,
+        Egypt,
+        France
+    }
+}

@@ -1,0 +1,10 @@
+namespace RoadTrip
+{
+    public enum VehicleType
+    {
+        None,
+        Car,
+        Truck,
+        Bike
+    }
+}

@@ -1,0 +1,9 @@
+// Replacement for the SagoNavigation library: what the navigator shows while the next scene loads.
+using UnityEngine;
+
+namespace SagoNavigation
+{
+    public class LoadingIndicator : MonoBehaviour
+    {
+    }
+}
