@@ -60,6 +60,9 @@ namespace UnityEngine
             SoundStarted = null;
             s_FixedStep = 0;
             Time.Reset();
+            Random.Reset();
+            Physics2D.Reset();
+            Handheld.VibrationCount = 0;
             Application.targetFrameRate = -1;
         }
 
@@ -133,6 +136,7 @@ namespace UnityEngine
                 Time.s_FixedTime += Time.fixedDeltaTime;
                 Time.s_InFixedStep = true;
                 SendAll("FixedUpdate", true);
+                Physics2D.Step(Time.fixedDeltaTime);
                 s_FixedStep++;
                 RunCoroutines(co => co.m_Wait is WaitForFixedUpdate && s_FixedStep > co.m_WaitFixedStep);
                 Time.s_InFixedStep = false;
@@ -244,6 +248,20 @@ namespace UnityEngine
 
         #region Objects
         internal static IEnumerable<GameObject> AllGameObjects() { return new List<GameObject>(s_Objects); }
+
+        internal static List<T> ActiveComponents<T>() where T : Component
+        {
+            var found = new List<T>();
+            foreach (GameObject go in s_Objects)
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (Component c in go.m_Components)
+                {
+                    if (c is T t) found.Add(t);
+                }
+            }
+            return found;
+        }
 
         internal static bool IsRegistered(GameObject go) { return s_Registered.Contains(go); }
 

@@ -58,6 +58,14 @@ namespace UnityEngine
             EngineLoop.HierarchyActivityChanged(this, was);
         }
 
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            GameObject go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>();
+            return go;
+        }
+
         public static GameObject Find(string name)
         {
             foreach (GameObject go in EngineLoop.AllGameObjects())

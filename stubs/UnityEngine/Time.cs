@@ -54,5 +54,9 @@ namespace UnityEngine
         public static void LogError(object message) { Write("Error: ", message, null); }
         public static void LogError(object message, Object context) { Write("Error: ", message, context); }
         public static void LogException(Exception exception) { Write("Exception: ", exception, null); }
+        public static void LogWarningFormat(Object context, string format, params object[] args) { Write("Warning: ", string.Format(format, args), context); }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 }
