@@ -1,3 +1,4 @@
+using MelvoRo;
 namespace IxneTro
 {
 	public interface IMeshAnimatorDelegate

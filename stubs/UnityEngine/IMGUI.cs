@@ -48,7 +48,10 @@ namespace UnityEngine
         public GUIStyle button { get; set; } = new GUIStyle();
     }
 
-    public class ScriptableObject : Object { }
+    public class ScriptableObject : Object
+    {
+        public static T CreateInstance<T>() where T : ScriptableObject { return (T)Activator.CreateInstance(typeof(T), true); }
+    }
 
     public class GUI
     {
