@@ -8,7 +8,8 @@ namespace PelneTra
     /// Reads the screen's touches each frame and hands them to its observers. A new touch is offered
     /// from the highest priority down; an observer that claims it gets its moves, end and cancel, and
     /// a claim by an observer that swallows touches ends the offer. While disabled nothing is
-    /// dispatched, and the touches in flight are cancelled.
+    /// dispatched, and the touches in flight are cancelled. A touch that nothing holds is offered again
+    /// as it moves, to the observers added to take unbound touches.
     /// </summary>
     public class TouchDispatcher : MonoBehaviour
     {
@@ -18,6 +19,7 @@ namespace PelneTra
             public ISingleTouchObserver Target;
             public int Priority;
             public bool SwallowsTouches;
+            public bool TakesUnboundTouches;
         }
         #endregion
 
@@ -51,7 +53,7 @@ namespace PelneTra
         #endregion
 
         #region Class Methods
-        public void Add(ISingleTouchObserver observer, int priority, bool swallowsTouches)
+        public void Add(ISingleTouchObserver observer, int priority, bool swallowsTouches, bool takesUnboundTouches = false)
         {
             Observer entry = m_Observers.Find(o => o.Target == observer);
             if (entry != null)
@@ -64,6 +66,7 @@ namespace PelneTra
             }
             entry.Priority = priority;
             entry.SwallowsTouches = swallowsTouches;
+            entry.TakesUnboundTouches = takesUnboundTouches;
 
             int index = m_Observers.FindIndex(o => o.Priority < priority);
             m_Observers.Insert(index < 0 ? m_Observers.Count : index, entry);
@@ -85,11 +88,16 @@ namespace PelneTra
 
         private void Began(Touch touch)
         {
-            List<Observer> claims = new List<Observer>();
-            m_Claims[touch] = claims;
+            m_Claims[touch] = new List<Observer>();
+            Offer(touch, false);
+        }
+
+        private void Offer(Touch touch, bool unboundOnly)
+        {
+            List<Observer> claims = m_Claims[touch];
             foreach (Observer observer in m_Observers.ToArray())
             {
-                if (!m_Observers.Contains(observer) || !observer.Target.OnTouchBegan(touch))
+                if (!m_Observers.Contains(observer) || (unboundOnly && !observer.TakesUnboundTouches) || !observer.Target.OnTouchBegan(touch))
                 {
                     continue;
                 }
@@ -158,6 +166,10 @@ namespace PelneTra
 
                 touch.Update(input.position, ToPhase(input.phase));
                 Dispatch(touch);
+                if (touch.Phase == TouchPhase.Moved && m_Claims.TryGetValue(touch, out List<Observer> claims) && claims.Count == 0)
+                {
+                    Offer(touch, true);
+                }
 
                 if (touch.IsCancelledOrEnded)
                 {
