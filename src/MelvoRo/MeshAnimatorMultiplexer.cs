@@ -98,12 +98,12 @@ namespace MelvoRo
 		}
 
 		/// <summary>
-		/// Shows only the animator. A looping one that is not playing starts by itself:
-		/// idle and standing loops are only ever soloed.
+		/// Shows only the animator, and starts it unless it is already playing: loops and
+		/// one-shots alike are often only soloed.
 		/// </summary>
 		public void Solo( MeshAnimator animator )
 		{
-			if( Show( animator ) && animator.IsLooping && !animator.IsPlaying ) animator.Play();
+			if( Show( animator ) && !animator.IsPlaying ) animator.Play();
 		}
 
 		#endregion

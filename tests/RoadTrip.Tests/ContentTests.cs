@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Globalization;
-using System.Reflection;
 using CalterelLocalization;
 using RoadTrip.Core;
 using SolsaRel.Resources;
@@ -11,16 +10,10 @@ namespace RoadTrip.Tests
 {
     public class ContentTests : EngineTest
     {
-        /// <summary>Sets a private serialized field, as the scene or asset file would.</summary>
-        private static void Serialize(object target, string field, object value)
-        {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         private static ResourceReference Reference(string resourcePath)
         {
             var reference = new ResourceReference();
-            Serialize(reference, "m_ResourcePath", resourcePath);
+            SetField(reference, "m_ResourcePath", resourcePath);
             return reference;
         }
 
@@ -56,9 +49,9 @@ namespace RoadTrip.Tests
         public void TitleArtLocalizerInstantiatesTheLocalizedTitlePrefabUnderItself()
         {
             var titles = new LocalizedPrefabReference();
-            Serialize(titles, "m_Languages", new[] { "xx", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName });
-            Serialize(titles, "m_Prefabs", new[] { new GameObject("OtherTitle"), new GameObject("Title") });
-            TitleArtLocalizer localizer = Make<TitleArtLocalizer>("Logo", l => Serialize(l, "m_LocalizedTitlePrefabs", titles));
+            SetField(titles, "m_Languages", new[] { "xx", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName });
+            SetField(titles, "m_Prefabs", new[] { new GameObject("OtherTitle"), new GameObject("Title") });
+            TitleArtLocalizer localizer = Make<TitleArtLocalizer>("Logo", l => SetField(l, "m_LocalizedTitlePrefabs", titles));
             localizer.transform.position = new Vector3(5f, 2f, 0f);
 
             EngineLoop.Step();

@@ -14,31 +14,6 @@ namespace RoadTrip.Tests
             public MeshAnimation Animation { get { return Frames; } }
         }
 
-        /// <summary>An animation of unit meshes, frame i standing at x = i.</summary>
-        private static MeshAnimation Animation(int frames, int fps, bool loop = false)
-        {
-            MeshAnimation animation = ScriptableObject.CreateInstance<MeshAnimation>();
-            animation.Frames = Enumerable.Range(0, frames)
-                .Select(i => new Mesh { name = "frame " + i, vertices = new[] { new Vector3(i, 0, 0), new Vector3(i + 1, 1, 0) } })
-                .ToArray();
-            animation.FramesPerSecond = fps;
-            animation.IsLooping = loop;
-            return animation;
-        }
-
-        private static MeshAnimator Animator(string name, MeshAnimation animation, Transform parent = null)
-        {
-            var go = new GameObject(name);
-            go.SetActive(false);
-            go.transform.SetParent(parent, false);
-            go.AddComponent<MeshFilter>();
-            go.AddComponent<MeshRenderer>();
-            MeshAnimator animator = go.AddComponent<MeshAnimator>();
-            animator.Animation = animation;
-            go.SetActive(true);
-            return animator;
-        }
-
         private static List<string> Observe(MeshAnimator animator)
         {
             var log = new List<string>();
@@ -69,7 +44,6 @@ namespace RoadTrip.Tests
             List<string> log = Observe(hit);
 
             goat.Solo(hit);
-            hit.Play();
             Assert.Same(hit, goat.Animator);
             Assert.False(idle.gameObject.activeSelf);
             EngineLoop.Run(0.05f);
@@ -90,7 +64,7 @@ namespace RoadTrip.Tests
         }
 
         [Fact]
-        public void ALoopStartsOverInEitherDirectionNeverCompletesAndStartsByItselfWhenSoloed()
+        public void ALoopStartsOverInEitherDirectionNeverCompletes_SoloingStartsAnAnimator()
         {
             MeshAnimatorMultiplexer pigeon = Make<MeshAnimatorMultiplexer>("Pigeon", mux =>
             {
@@ -98,7 +72,7 @@ namespace RoadTrip.Tests
                 Animator("FlyingLoop", Animation(3, 10, loop: true), mux.transform);
             });
             MeshAnimator takeoff = pigeon.Animator, flying = pigeon.GetAnimator("FlyingLoop");
-            Assert.False(takeoff.IsPlaying);
+            Assert.True(takeoff.IsPlaying);
 
             pigeon.Solo(flying);
             Assert.True(flying.IsPlaying);

@@ -1,0 +1,10 @@
+namespace RoadTrip.Jinja
+{
+    public enum JinjaState
+    {
+        Out,
+        In,
+        Idle,
+        Happy
+    }
+}
