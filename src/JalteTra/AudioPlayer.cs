@@ -62,7 +62,14 @@ namespace JalteTra
         public void FadeVolume(float from, float to, float duration, Action<AudioPlayer> onComplete)
         {
             StopFade();
-            m_Fade = RunFadeVolume(from, to, duration, onComplete);
+            m_Fade = RunFadeVolume(Source, from, to, duration, delegate
+            {
+                m_Fade = null;
+                if (onComplete != null)
+                {
+                    onComplete(this);
+                }
+            });
             StartCoroutine(m_Fade);
         }
 
@@ -102,20 +109,18 @@ namespace JalteTra
         #endregion
 
         #region Coroutines
-        private IEnumerator RunFadeVolume(float from, float to, float duration, Action<AudioPlayer> onComplete)
+        /// <summary>
+        /// Ramps a source's volume over the given seconds, then calls back; the AudioSet fades its own sources with it.
+        /// </summary>
+        internal static IEnumerator RunFadeVolume(AudioSource source, float from, float to, float duration, Action onComplete)
         {
             for (float t = 0f; t < duration; t += Time.deltaTime)
             {
-                Volume = Mathf.Lerp(from, to, t / duration);
+                source.volume = Mathf.Lerp(from, to, t / duration);
                 yield return null;
             }
-            Volume = to;
-            m_Fade = null;
-
-            if (onComplete != null)
-            {
-                onComplete(this);
-            }
+            source.volume = to;
+            onComplete();
         }
         #endregion
     }
