@@ -1,8 +1,6 @@
 using System;
-using CalterelTroupe;
 using RoadTrip.Driving;
 using RoadTrip.Physics;
-using RoadTrip.Editor;
 
 namespace RoadTrip
 {

@@ -102,6 +102,10 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
     }
 
+    public class Texture : Object { }
+
+    public class RenderTexture : Texture { }
+
     public class Material : Object
     {
         [SerializeField] private Shader m_Shader;

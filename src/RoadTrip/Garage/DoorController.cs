@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using JalteTra;
-using CalterelEasing;
+using SagoEasing;
 using CalterelNavigation;
 
 namespace RoadTrip.Garage

@@ -3,7 +3,6 @@ using UnityEngine;
 using RoadTrip.Core;
 using RoadTrip.Jinja;
 using RoadTrip.Terrain;
-using SolsaRel.Math;
 using SolsaRel.Resources;
 using CalterelNavigation;
 

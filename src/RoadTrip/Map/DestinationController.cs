@@ -1,7 +1,5 @@
 using TalsaVio;
 using JalteTra;
-using CalterelData;
-using CalterelFlic;
 using MelvoRo;
 using PelneTra;
 using System;

@@ -1,6 +1,5 @@
 namespace RoadTrip.PitStop {
     using RoadTrip.Core;
-    using RoadTrip.Wardrobe;
     using SolsaRel.Scenes;
     using SagoNavigation;
     using System;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using RoadTrip.PitStop.Wash;
+using TalveLio;
 using RoadTrip.Core;
 using RoadTrip.Driving;
 using RoadTrip.Physics;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BriteRia;
 using System;
 using RoadTrip.Terrain;
 

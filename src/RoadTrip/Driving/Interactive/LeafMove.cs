@@ -121,7 +121,7 @@ namespace RoadTrip.Driving.Interactive
 			{
 			   m_SwingCounter++;
 			   float time = (float)m_SwingCounter/((float)m_SwingLength);
-			   float ang = CalterelEasing.Cubic.EaseInOut(m_StartAngle, m_EndAngle, time);
+			   float ang = SagoEasing.Cubic.EaseInOut(m_StartAngle, m_EndAngle, time);
 			   transform.eulerAngles = new Vector3(0f, 0f, ang);
 			}
 			else

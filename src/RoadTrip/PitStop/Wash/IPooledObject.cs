@@ -1,8 +1,8 @@
 namespace RoadTrip.PitStop.Wash
 {
-    public interface IPooledObject
+    public interface IPooledObject : TalveLio.IPooledObject
     {
-        GameObjectPool GameObjectPool { set; }
+        TalveLio.GameObjectPool GameObjectPool { set; }
 
         void Destroy();
     }

@@ -3,6 +3,7 @@ using UnityEngine;
 using JalteTra;
 using CalterelNavigation;
 using PelneTra;
+using TalveLio;
 using Touch = PelneTra.Touch;
 
 namespace RoadTrip.PitStop.Wash

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RoadTrip.Common;
+using TalveLio;
 using PelneTra;
 
 namespace RoadTrip.PitStop.Wash

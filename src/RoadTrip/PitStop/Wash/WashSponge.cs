@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using CalterelNavigation;
 using JalteTra;
-using RoadTrip.Common;
+using TalveLio;
 using PelneTra;
 using Touch = PelneTra.Touch;
 

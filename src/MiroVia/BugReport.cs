@@ -1,0 +1,9 @@
+namespace MiroVia
+{
+    /// <summary>
+    /// A bug report sent by email from the device.
+    /// </summary>
+    public class BugReport
+    {
+    }
+}
