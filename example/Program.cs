@@ -3,7 +3,7 @@
 // line per thing that happens.
 using System;
 using System.Collections.Generic;
-using PelneTra;
+using RoadTrip.Core;
 using SagoNavigation;
 using SolsaRel.Scenes;
 using UnityEngine;
@@ -12,10 +12,11 @@ namespace RoadTrip.Example
 {
     public static class Program
     {
-        /// <summary>The scenes by name, each with the Guid its SceneReference carries.</summary>
-        public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
+        /// <summary>The scenes by name, each with the Guid its SceneReference carries and its builder.</summary>
+        public static readonly Dictionary<string, Tuple<string, Action>> Scenes = new Dictionary<string, Tuple<string, Action>>
         {
-            { "map", "c0abe5ee54ef49c2b090d2e86c127e7a" },
+            { "map", Tuple.Create<string, Action>("c0abe5ee54ef49c2b090d2e86c127e7a", MapScene.Build) },
+            { "garage", Tuple.Create<string, Action>("9a4d0c6e2f1b4e57b3c8d2a1e6f70b19", GarageScene.Build) },
         };
 
         public static int Main(string[] args)
@@ -27,12 +28,8 @@ namespace RoadTrip.Example
                 return 1;
             }
 
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(Scenes["map"], MapScene.Build);
-            EngineLoop.SceneLoaded += guid => Print("scene loaded: " + NameOf(guid));
-            EngineLoop.SoundStarted += source => Print("sound started: " + source.clip.name);
-            TouchDispatcher.Instance.Add(new TouchPrinter(), int.MinValue, false);
-
+            Start();
+            NavigateTo(first);
             switch (first)
             {
                 case "map":
@@ -42,16 +39,35 @@ namespace RoadTrip.Example
             return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
         }
 
+        /// <summary>Registers the scenes and what is printed of the story, sounds and navigation.</summary>
+        public static void Start()
+        {
+            EngineLoop.Reset();
+            foreach (var scene in Scenes.Values) EngineLoop.RegisterScene(scene.Item1, scene.Item2);
+            EngineLoop.SceneLoaded += guid => Print("scene loaded: " + NameOf(guid));
+            EngineLoop.SoundStarted += source => Print("sound started: " + source.clip.name);
+
+            GameObject host = new GameObject("Host");
+            UnityEngine.Object.DontDestroyOnLoad(host);
+            Watch.Add(host, "story", () => StoryManager.Instance.Character + " in " + StoryManager.Instance.Location + ", vehicle " + StoryManager.Instance.Vehicle);
+            Watch.Add(host, "navigating", () => SceneNavigator.Instance.IsNavigating);
+        }
+
         public static void Print(string line)
         {
             Console.WriteLine(string.Format("[{0,6:F2}s] {1}", Time.time, line));
+        }
+
+        public static SceneReference Reference(string scene)
+        {
+            return new SceneReference { Guid = Scenes[scene].Item1 };
         }
 
         public static string NameOf(string guid)
         {
             foreach (var pair in Scenes)
             {
-                if (pair.Value == guid) return pair.Key;
+                if (pair.Value.Item1 == guid) return pair.Key;
             }
             return guid;
         }
@@ -59,26 +75,21 @@ namespace RoadTrip.Example
         /// <summary>Navigates to a scene with fades, as the scenes do, and runs frames until it has come in.</summary>
         public static void NavigateTo(string scene)
         {
-            Print("navigate to " + scene);
-            SceneNavigator.Instance.NavigateToScene(new SceneReference { Guid = Scenes[scene] }, FadeTransition.Create(), FadeTransition.Create());
+            SceneNavigator.Instance.NavigateToScene(Reference(scene), FadeTransition.Create(), FadeTransition.Create());
+            WaitForNavigation();
+        }
+
+        /// <summary>Runs frames until a navigation has started and finished.</summary>
+        public static void WaitForNavigation()
+        {
+            EngineLoop.RunUntil(() => SceneNavigator.Instance.IsNavigating);
             EngineLoop.RunUntil(() => !SceneNavigator.Instance.IsNavigating);
         }
 
         public static void Tap(Vector2 position)
         {
-            Print("tap at " + position + " (touch dispatch " + OnOff(TouchDispatcher.Instance.enabled) + ")");
+            Print("tap at " + position);
             EngineLoop.Tap(position);
-        }
-
-        public static string OnOff(bool on) { return on ? "on" : "off"; }
-
-        /// <summary>Prints each touch that the game's TouchDispatcher hands on, below every other observer.</summary>
-        private class TouchPrinter : ISingleTouchObserver
-        {
-            public bool OnTouchBegan(PelneTra.Touch touch) { Print("touch dispatched: began at " + touch.Position); return true; }
-            public void OnTouchMoved(PelneTra.Touch touch) { }
-            public void OnTouchEnded(PelneTra.Touch touch) { Print("touch dispatched: ended"); }
-            public void OnTouchCancelled(PelneTra.Touch touch) { Print("touch dispatched: cancelled"); }
         }
     }
 }

@@ -1,6 +1,11 @@
-// The map scene as its scene file would make it.
+// The map scene as its scene file would make it: three destinations, each with every host and every
+// location as children, Jinja, the music, the scrolling map art and a camera.
+using System;
+using System.Linq;
+using JalteTra;
+using MelvoRo;
 using PelneTra;
-using RoadTrip.Core;
+using RoadTrip.Map;
 using UnityEngine;
 
 namespace RoadTrip.Example
@@ -11,39 +16,64 @@ namespace RoadTrip.Example
         {
             GameObject root = new GameObject("Map");
             root.SetActive(false);
-            Core.SceneController controller = root.AddComponent<Core.SceneController>();
-            StoryHelper story = root.AddComponent<StoryHelper>();
-            story.Character = CharacterType.Bear;
-            story.Location = LocationType.Japan;
-            story.Vehicle = VehicleType.Car;
+            Map.SceneController controller = root.AddComponent<Map.SceneController>();
+            Art.Set(controller, "m_NextScene", Program.Reference("garage"));
+            Prefabs.Camera(root.transform);
+            Prefabs.Music(root.transform, "Map Music");
+            Prefabs.Jinja(root.transform).transform.localPosition = new Vector3(-4f, -3f, 0f);
 
-            controller.SceneWillTransitionIn = (scene, transition) => Report("will transition in");
-            controller.SceneDidTransitionIn = (scene, transition) => Report("did transition in");
-            controller.SceneWillTransitionOut = (scene, transition) => Report("will transition out");
-            controller.SceneDidTransitionOut = (scene, transition) => Report("did transition out");
+            for (int i = 0; i < 3; i++)
+            {
+                GameObject destination = Art.Child(root.transform, "Destination " + (i + 1));
+                destination.transform.localPosition = new Vector3(-4f + 4f * i, 1f, 0f);
+                Art.Set(destination.AddComponent<TouchArea>(), "m_Bounds", new Bounds(destination.transform.localPosition, new Vector3(3f, 3f, 0f)));
+                destination.AddComponent<TouchAreaObserver>();
+                destination.AddComponent<TalsaVio.BounceScaleBehaviour>();
+                Art.Sounds(destination, "Selected");
+                destination.AddComponent<DestinationController>();
+                foreach (string host in Enum.GetNames(typeof(CharacterType)).Skip(1))
+                {
+                    GameObject go = Art.Child(destination.transform, host);
+                    Art.Animators(go, 6, "Hidden", "Appear", "Idle", "Selected");
+                    go.AddComponent<HostController>();
+                }
+                foreach (string location in Enum.GetNames(typeof(LocationType)).Skip(1))
+                {
+                    Art.Child(destination.transform, location).AddComponent<Location>();
+                }
+            }
+
+            GameObject art = Art.Child(root.transform, "Map Art");
+            art.AddComponent<UnityEngine.Animation>();
+            art.AddComponent<MapController>();
+            MeshAnimatorMultiplexer scrolling = Art.Animators(Art.Child(root.transform, "Scrolling"), 10, "ScrollLoop");
+            scrolling.GetAnimator("ScrollLoop").gameObject.AddComponent<ScrollController>();
+
+            Watch.Add(root, "map", () => controller.State);
+            Watch.Add(root, "jinja", () => controller.Jinja.State);
             root.SetActive(true);
         }
 
-        private static void Report(string callback)
+        /// <summary>Prints the hosts and destinations on show once the map has chosen them.</summary>
+        public static void PrintChoices()
         {
-            Program.Print("map: " + callback + " (touch dispatch " + Program.OnOff(TouchDispatcher.Instance.enabled) + ")");
+            foreach (DestinationController destination in UnityEngine.Object.FindObjectOfType<Map.SceneController>().GetComponentsInChildren<DestinationController>())
+            {
+                Program.Print(destination.name + ": host " + destination.CharacterType + " in " + destination.LocationType);
+            }
         }
 
-        /// <summary>Comes into the map, taps, and leaves it for a new map, tapping during the way out.</summary>
-        public static void Play()
+        /// <summary>Waits for the map to be ready, then taps a destination and runs until the next scene has come in.</summary>
+        public static void Play(int choice = 2)
         {
-            Program.NavigateTo("map");
-            StoryManager story = StoryManager.Instance;
-            Program.Print("story: character " + story.Character + ", location " + story.Location + ", vehicle " + story.Vehicle);
-            Program.Tap(new Vector2(512f, 384f));
-
-            Program.Print("navigate to map");
-            SagoNavigation.SceneNavigator.Instance.NavigateToScene(new SolsaRel.Scenes.SceneReference { Guid = Program.Scenes["map"] },
-                SagoNavigation.FadeTransition.Create(), SagoNavigation.FadeTransition.Create());
-            EngineLoop.Step(3);
-            Program.Tap(new Vector2(100f, 100f));
-            EngineLoop.RunUntil(() => !SagoNavigation.SceneNavigator.Instance.IsNavigating);
-            Program.Tap(new Vector2(512f, 384f));
+            Map.SceneController map = UnityEngine.Object.FindObjectOfType<Map.SceneController>();
+            EngineLoop.Step();
+            PrintChoices();
+            EngineLoop.RunUntil(() => map.State == SceneState.Ready);
+            Transform destination = map.transform.Find("Destination " + choice);
+            Program.Print("choose " + destination.name);
+            Program.Tap(Camera.main.WorldToScreenPoint(destination.position));
+            Program.WaitForNavigation();
         }
     }
 }

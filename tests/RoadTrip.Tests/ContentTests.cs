@@ -5,6 +5,7 @@ using RoadTrip.Core;
 using SolsaRel.Resources;
 using UnityEngine;
 using Xunit;
+using static RoadTrip.Example.Art;
 
 namespace RoadTrip.Tests
 {
@@ -13,7 +14,7 @@ namespace RoadTrip.Tests
         private static ResourceReference Reference(string resourcePath)
         {
             var reference = new ResourceReference();
-            SetField(reference, "m_ResourcePath", resourcePath);
+            Set(reference, "m_ResourcePath", resourcePath);
             return reference;
         }
 
@@ -49,9 +50,9 @@ namespace RoadTrip.Tests
         public void TitleArtLocalizerInstantiatesTheLocalizedTitlePrefabUnderItself()
         {
             var titles = new LocalizedPrefabReference();
-            SetField(titles, "m_Languages", new[] { "xx", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName });
-            SetField(titles, "m_Prefabs", new[] { new GameObject("OtherTitle"), new GameObject("Title") });
-            TitleArtLocalizer localizer = Make<TitleArtLocalizer>("Logo", l => SetField(l, "m_LocalizedTitlePrefabs", titles));
+            Set(titles, "m_Languages", new[] { "xx", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName });
+            Set(titles, "m_Prefabs", new[] { new GameObject("OtherTitle"), new GameObject("Title") });
+            TitleArtLocalizer localizer = Make<TitleArtLocalizer>("Logo", l => Set(l, "m_LocalizedTitlePrefabs", titles));
             localizer.transform.position = new Vector3(5f, 2f, 0f);
 
             EngineLoop.Step();

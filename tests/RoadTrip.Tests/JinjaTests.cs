@@ -3,6 +3,7 @@ using MelvoRo;
 using RoadTrip.Jinja;
 using UnityEngine;
 using Xunit;
+using RoadTrip.Example;
 
 namespace RoadTrip.Tests
 {
@@ -10,35 +11,10 @@ namespace RoadTrip.Tests
     {
         private readonly List<string> m_Log = new List<string>();
 
-        /// <summary>Jinja as her prefab holds her: the body's animations by state, the face's anchor, eyes and parts.</summary>
-        private static JinjaController MakeJinja()
-        {
-            return Make<JinjaController>("Jinja", jinja =>
-            {
-                GameObject body = new GameObject("Body");
-                body.transform.parent = jinja.transform;
-                body.AddComponent<MeshAnimatorMultiplexer>();
-                Animator("In", Animation(6, 30), body.transform);
-                Animator("Idle", Animation(4, 30, loop: true), body.transform);
-                Animator("Happy", Animation(9, 30), body.transform);
-                Animator("Out", Animation(6, 30), body.transform);
-
-                GameObject face = new GameObject("Face");
-                face.transform.parent = jinja.transform;
-                face.AddComponent<JinjaFace>().MotionRange = new Vector2(0.5f, 0.25f);
-                Animator("Anchor", Animation(1, 30), face.transform);
-                Transform parts = new GameObject("Parts").transform;
-                parts.parent = face.transform;
-                parts.localPosition = new Vector3(0.5f, 0.5f, 0f);
-                Animator("EyeLeft", Animation(3, 30), parts);
-                Animator("EyeRight", Animation(3, 30), parts);
-            });
-        }
-
         [Fact]
         public void JinjaComesInReactsAndGoesOutTellingEachFinishedState()
         {
-            JinjaController jinja = MakeJinja();
+            JinjaController jinja = Prefabs.Jinja(null);
             Assert.Equal(JinjaState.Out, jinja.State);
 
             jinja.PlayInAnimation(state => m_Log.Add("in done: " + state + ", now " + jinja.State));
@@ -55,7 +31,7 @@ namespace RoadTrip.Tests
         [Fact]
         public void HerFaceFollowsALookTargetUntilSheLooksForwardAndHerEyesBlink()
         {
-            JinjaController jinja = MakeJinja();
+            JinjaController jinja = Prefabs.Jinja(null);
             jinja.PlayInAnimation();
             Transform parts = jinja.transform.Find("Face/Parts");
             var blinks = new List<int>();

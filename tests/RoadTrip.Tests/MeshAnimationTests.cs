@@ -3,6 +3,7 @@ using System.Linq;
 using MelvoRo;
 using UnityEngine;
 using Xunit;
+using static RoadTrip.Example.Art;
 
 namespace RoadTrip.Tests
 {

@@ -2,6 +2,7 @@ using RoadTrip.Core;
 using RoadTrip.PitStop.Fuel;
 using UnityEngine;
 using Xunit;
+using static RoadTrip.Example.Art;
 
 namespace RoadTrip.Tests
 {
@@ -18,7 +19,7 @@ namespace RoadTrip.Tests
             GameObject go = new GameObject(name);
             go.transform.parent = parent.transform;
             T child = go.AddComponent<T>();
-            if (field != null) SetField(child, field, value);
+            if (field != null) Set(child, field, value);
             return child;
         }
 

@@ -1,0 +1,10 @@
+namespace RoadTrip.Map
+{
+    public enum SceneState
+    {
+        Unknown,
+        Appear,
+        Ready,
+        Complete
+    }
+}
