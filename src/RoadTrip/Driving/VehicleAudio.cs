@@ -68,7 +68,7 @@ namespace RoadTrip.Driving
 			if (newState == VehicleMotorState.Gas && this.GetTimeSinceLastPlayed("EngineRev") > 0.2f) {
 				this.PlayRev(VehicleAudioRevType.Motor);
 			}
-			if (newState == VehicleMotorState.Neutral && oldState == VehicleMotorState.None) {
+			if (newState == VehicleMotorState.Neutral && oldState == VehicleMotorState.Off) {
 				this.PlayOnce("EngineStart");
 			}
 		}

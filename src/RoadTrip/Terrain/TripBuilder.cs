@@ -22,7 +22,26 @@ namespace RoadTrip.Terrain
 
         #endregion
 
+        public static TripBuilder Current { get; private set; }
+
+        public Bounds RoadBounds { get; private set; }
+
         #region Static Methods
+
+        public static System.Random GetRandom(ref int seed)
+        {
+            return new System.Random(seed);
+        }
+
+        public static int RandomRange(System.Random random, int min, int max)
+        {
+            return random.Next(min, max);
+        }
+
+        public static float RandomRange(System.Random random, float min, float max)
+        {
+            return min + (float)random.NextDouble() * (max - min);
+        }
 
         public static void ClearSavedTrip()
         {
@@ -38,5 +57,25 @@ namespace RoadTrip.Terrain
         }
 
         #endregion
+
+        public void DeleteGeneratedTrip()
+        {
+        }
+
+        public int GetTileId(Tile tile)
+        {
+            return 0;
+        }
+
+        public float GetDistances(int tileId, out float minDist, out float maxDist)
+        {
+            minDist = maxDist = 0f;
+            return 0f;
+        }
+
+        public Bounds GetTripCurveBoundsSecondary()
+        {
+            return new Bounds();
+        }
     }
 }

@@ -1,0 +1,6 @@
+namespace RoadTrip.Driving {
+	public enum VehicleAudioRevType {
+		Motor,
+		Drag
+	}
+}

@@ -1,0 +1,8 @@
+namespace RoadTrip.Driving {
+	public enum VehicleMotorState {
+		Off,
+		Neutral,
+		Gas,
+		Brake
+	}
+}
