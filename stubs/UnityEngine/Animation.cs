@@ -48,6 +48,8 @@ namespace UnityEngine
     {
         [SerializeField] private List<Keyframe> m_Keys = new List<Keyframe>();
 
+        public AnimationCurve() { }
+
         public AnimationCurve(params Keyframe[] keys) { m_Keys.AddRange(keys); }
 
         public Keyframe[] keys { get { return m_Keys.ToArray(); } set { m_Keys = new List<Keyframe>(value); } }

@@ -3,11 +3,32 @@ using UnityEngine;
 
 namespace RoadTrip.Terrain
 {
+    /// <summary>
+    /// Landmarks that stand at their share of the trip's distance, such as one halfway along.
+    /// </summary>
     public class TripDistanceSpawnSet : ScriptableObject
     {
+        [SerializeField]
+        private List<TripDistanceSpawnConfig> m_spawnConfigs = new List<TripDistanceSpawnConfig>();
+
+        /// <summary>
+        /// The landmarks that stand from minDist, included, to maxDist, excluded, along a trip of the given distance.
+        /// </summary>
         public List<TripDistanceSpawnConfig> GetTripDistanceToSpawn(float minDist, float maxDist, float tripDistance)
         {
-            return new List<TripDistanceSpawnConfig>();
+            var configs = new List<TripDistanceSpawnConfig>();
+
+            foreach (var spawnConfig in m_spawnConfigs)
+            {
+                float distance = spawnConfig.DistancePercentage * tripDistance;
+
+                if (distance >= minDist && distance < maxDist)
+                {
+                    configs.Add(spawnConfig);
+                }
+            }
+
+            return configs;
         }
     }
 }
