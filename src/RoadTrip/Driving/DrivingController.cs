@@ -8,19 +8,19 @@ namespace RoadTrip.Driving {
 		public DrivingState State { get; set; }
 
 		public DriverController Driver {
-			get { return null; }
+			get { return this.GetComponentInChildren<DriverController>(); }
 		}
 
 		public SuitcaseController Suitcase {
-			get { return null; }
+			get { return this.GetComponentInChildren<SuitcaseController>(); }
 		}
 
 		public VehicleController Vehicle {
-			get { return null; }
+			get { return this.GetComponentInChildren<VehicleController>(); }
 		}
 
 		public Camera Camera {
-			get { return null; }
+			get { return this.GetComponentInChildren<Camera>(); }
 		}
 	}
 }
