@@ -29,7 +29,10 @@ namespace RoadTrip.Tests
             Art.Child(root.transform, "Driver").AddComponent<DriverController>().enabled = false;
             Art.Child(root.transform, "Suitcase").AddComponent<SuitcaseController>().enabled = false;
             EdgeCollider2D edge = RoadEdge.Build(root.transform, road.Length > 0 ? road : new[] { new Vector2(-20f, 0f), new Vector2(20f, 0f) });
-            VehicleController vehicle = VehiclePrefab.Build(root.transform, VehicleType.Car);
+            Core.StoryManager.Instance.Vehicle = VehicleType.Car;
+            GameObject vehicles = Art.Child(root.transform, "Vehicles");
+            vehicles.AddComponent<VehicleMultiplexer>();
+            VehicleController vehicle = VehiclePrefab.Build(vehicles.transform, VehicleType.Car);
             vehicle.transform.position = start;
 
             // The trip that the trip builder would lay: its road's bounds give the vehicle its drivable area.
@@ -43,11 +46,13 @@ namespace RoadTrip.Tests
             return vehicle;
         }
 
-        /// <summary>The driver and the suitcase get in, as their controllers tell the vehicle.</summary>
+        /// <summary>The driver and the suitcase get in, as their controllers tell the vehicle, and the drive begins.</summary>
         private static void GetIn(VehicleController vehicle)
         {
+            EngineLoop.Step();
             vehicle.OnDriverConnected(vehicle.Scene.Driver);
             vehicle.OnSuitcaseConnected(vehicle.Scene.Suitcase);
+            vehicle.Scene.State = DrivingState.Driving;
         }
 
         /// <summary>A finger near the bottom of the screen, at a share of its width.</summary>
@@ -188,6 +193,7 @@ namespace RoadTrip.Tests
         {
             VehicleController vehicle = Scene(new Vector2(0f, 0f));
             EngineLoop.Run(0.5f);
+            vehicle.Scene.State = DrivingState.Driving;
             float end = vehicle.DrivableArea.max.x;
 
             vehicle.transform.position = new Vector3(end + 2f, 0f, 0f);
