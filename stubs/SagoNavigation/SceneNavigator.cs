@@ -41,6 +41,9 @@ namespace SagoNavigation
             }
         }
 
+        /// <summary>Whether LoadScene has started loading the scene and no navigation has used it yet.</summary>
+        public bool IsPreloaded(SceneReference scene) { return m_Preloads.ContainsKey(scene.Guid); }
+
         public void NavigateToScene(SceneReference scene, SceneTransition transitionOut, SceneTransition transitionIn,
             LoadingIndicator loadingIndicator = null, bool destroyTransitionOut = true, bool destroyTransitionIn = true)
         {
