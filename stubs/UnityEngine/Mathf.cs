@@ -65,6 +65,12 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime);
         }
 
+        /// <summary>Unity's LerpAngle: a Lerp that goes the short way round, t clamped to 0..1.</summary>
+        public static float LerpAngle(float a, float b, float t)
+        {
+            return a + DeltaAngle(a, b) * Clamp01(t);
+        }
+
         private static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360f);
