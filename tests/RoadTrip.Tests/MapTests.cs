@@ -17,7 +17,7 @@ namespace RoadTrip.Tests
         public MapTests()
         {
             EngineLoop.RegisterScene(Program.Scenes["map"].Item1, MapScene.Build);
-            EngineLoop.RegisterScene(Program.Scenes["garage"].Item1, () => { m_GaragesLoaded++; GarageScene.Build(); });
+            EngineLoop.RegisterScene(Program.Scenes["garage"].Item1, () => { m_GaragesLoaded++; GarageScene.Build(new SolsaRel.Scenes.SceneReference { Guid = "packing" }); });
             EngineLoop.SoundStarted += source => m_Sounds.Add(source.clip.name);
             UnityEngine.SceneManagement.SceneManager.LoadScene(Program.Scenes["map"].Item1);
         }

@@ -1,5 +1,6 @@
 using JalteTra;
 using PelneTra;
+using RoadTrip.Driving;
 using TalsaVio;
 using UnityEngine;
 
@@ -7,7 +8,8 @@ namespace RoadTrip.Garage
 {
 	/// <summary>
 	/// A button that stays hidden until it appears, bouncing in, and then takes taps through its
-	/// TouchArea: the touch handlers are the subclasses' to fill.
+	/// TouchArea. In the garage, a tap that lifts on the button plays "Tap", bounces it and picks the
+	/// vehicle at the centre of the garage's row; the exit buttons that build on it handle taps their own way.
 	/// </summary>
 	public class ContinueButton : MonoBehaviour
 	{
@@ -82,16 +84,47 @@ namespace RoadTrip.Garage
 			Bounce.Trigger();
 		}
 
+		/// <summary>
+		/// Hands the garage the vehicle at the centre of its row; false outside a garage.
+		/// </summary>
+		private bool SelectVehicle()
+		{
+			SceneController garage = GetComponentInParent<SceneController>();
+			VehicleController vehicle = garage ? garage.ScrollArea.CurrentVehicle : null;
+			if (!vehicle)
+			{
+				return false;
+			}
+			garage.OnVehicleSelected(vehicle);
+			return true;
+		}
+
 		protected virtual void OnTouchDown(TouchArea touchArea, PelneTra.Touch touch)
 		{
+			Touch = Touch ?? touch;
 		}
 
 		protected virtual void OnTouchUp(TouchArea touchArea, PelneTra.Touch touch)
 		{
+			if (touch != Touch)
+			{
+				return;
+			}
+			Touch = null;
+			if (TouchArea.HitTest(touch.Position))
+			{
+				AudioSet.Play("Tap");
+				Bounce.Trigger();
+				TouchArea.enabled = !SelectVehicle();
+			}
 		}
 
 		protected virtual void OnTouchCancelled(TouchArea touchArea, PelneTra.Touch touch)
 		{
+			if (touch == Touch)
+			{
+				Touch = null;
+			}
 		}
 
 		#endregion

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using JalteTra;
 using SagoEasing;
-using CalterelNavigation;
+using SagoNavigation;
 
 namespace RoadTrip.Garage
 {

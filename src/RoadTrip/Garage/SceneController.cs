@@ -4,7 +4,8 @@ using RoadTrip.Core;
 using RoadTrip.Jinja;
 using RoadTrip.Terrain;
 using SolsaRel.Resources;
-using CalterelNavigation;
+using SagoNavigation;
+using RoadTrip.Driving;
 
 namespace RoadTrip.Garage
 {
@@ -152,7 +153,7 @@ namespace RoadTrip.Garage
 			{
 				if (StoryManager.Instance)
 				{
-					StoryManager.Instance.Vehicle = vehicle.VehicleType;
+					StoryManager.Instance.Vehicle = vehicle.Type;
 				}
 				if (PelneTra.TouchDispatcher.Instance)
 				{
@@ -180,7 +181,7 @@ namespace RoadTrip.Garage
 			ScrollArea.TouchEnabled = true;
 		}
 
-		public override void OnSceneDidTransitionIn(CalterelNavigation.SceneController sceneController, CalterelNavigation.SceneTransition transition)
+		public override void OnSceneDidTransitionIn(SagoNavigation.SceneController sceneController, SagoNavigation.SceneTransition transition)
 		{
 			base.OnSceneDidTransitionIn(sceneController, transition);
 
@@ -195,7 +196,7 @@ namespace RoadTrip.Garage
 			CoroutineHelper.StartCoroutine(CoPreloadHack, PreloadHackAsync(false));
 		}
 
-		public override void OnSceneDidTransitionOut(CalterelNavigation.SceneController sceneController, CalterelNavigation.SceneTransition transition)
+		public override void OnSceneDidTransitionOut(SagoNavigation.SceneController sceneController, SagoNavigation.SceneTransition transition)
 		{
 			base.OnSceneDidTransitionOut(sceneController, transition);
 
@@ -223,11 +224,11 @@ namespace RoadTrip.Garage
 			}
 			if (navigate)
 			{
-                CalterelNavigation.SceneNavigator.Instance.NavigateToScene(NextScene, FadeTransition.Create(), FadeTransition.Create(), LoadingIndicator, true, true);
+                SagoNavigation.SceneNavigator.Instance.NavigateToScene(NextScene, FadeTransition.Create(), FadeTransition.Create(), LoadingIndicator, true, true);
 			}
 			else
 			{
-				CalterelNavigation.SceneNavigator.Instance.LoadScene(NextScene);
+				SagoNavigation.SceneNavigator.Instance.LoadScene(NextScene);
 			}
 		}
 

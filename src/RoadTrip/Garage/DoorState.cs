@@ -1,0 +1,11 @@
+namespace RoadTrip.Garage
+{
+	public enum DoorState
+	{
+		Uninitialized,
+		Closed,
+		Opening,
+		Open,
+		Closing
+	}
+}
