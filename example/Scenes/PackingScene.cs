@@ -13,10 +13,6 @@ namespace RoadTrip.Example
     public static class PackingScene
     {
         /// <summary>Where packing goes on to: the driving scene.</summary>
-        public static SceneReference NextScene
-        {
-            get { return Program.Scenes.ContainsKey("driving") ? Program.Reference("driving") : new SceneReference { Guid = "driving" }; }
-        }
 
         public static void Build()
         {
@@ -27,7 +23,7 @@ namespace RoadTrip.Example
             GameObject root = new GameObject("Packing");
             root.SetActive(false);
             PackingSceneController controller = root.AddComponent<PackingSceneController>();
-            Art.Set(controller, "m_nextScene", NextScene);
+            Art.Set(controller, "m_nextScene", Program.Reference("driving"));
             Art.Set(controller, "m_idleExitTime", 60f);
             Prefabs.Camera(root.transform);
             Prefabs.Music(root.transform, "Packing Music");

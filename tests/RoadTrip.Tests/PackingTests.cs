@@ -17,7 +17,7 @@ namespace RoadTrip.Tests
 
         public PackingTests()
         {
-            EngineLoop.RegisterScene(PackingScene.NextScene.Guid, () => { m_DrivingLoaded++; new GameObject("Driving").AddComponent<Core.SceneController>(); });
+            EngineLoop.RegisterScene(Program.Scenes["driving"].Item1, () => { m_DrivingLoaded++; new GameObject("Driving").AddComponent<Core.SceneController>(); });
             EngineLoop.SoundStarted += source =>
             {
                 // A sound started again in the same frame is heard once.
