@@ -1,4 +1,4 @@
-// The vehicle prefab as its prefab file would make it: the vehicle's body and motor, a body that can be
+// The vehicle prefab as its prefab file would make it: the vehicle's body, motor and autopilot, a body that can be
 // tapped, two wheels, the seats of the driver and the suitcase, the trunk, its sounds and its music.
 using System.Collections.Generic;
 using MelvoRo;
@@ -29,6 +29,7 @@ namespace RoadTrip.Example
             Art.Set(controller, "m_Type", type);
             vehicle.AddComponent<VehicleMotor>();
             vehicle.AddComponent<RigidbodyDrag2D>();
+            Art.Set(vehicle.AddComponent<AutoPilot>(), "m_brakingDeceleration", 11f);
 
             Vector2 bodySize = new Vector2(3f, 1.2f);
             GameObject body = Part("Body", vehicle.transform, new Vector2(0f, 1f), bodySize, "VehicleBody");
