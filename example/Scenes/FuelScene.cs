@@ -112,8 +112,8 @@ namespace RoadTrip.Example
             Art.Set(nozzle, "m_soundLoopPumping", Art.Clip("Pumping Loop", 1f));
         }
 
-        /// <summary>A finger put down at one point of the world, moved to another over the seconds given, and lifted.</summary>
-        public static void Drag(Vector3 from, Vector3 to, float seconds = 0.5f)
+        /// <summary>A finger put down at one point of the world, moved to another over the seconds given, held there for the seconds given, and lifted.</summary>
+        public static void Drag(Vector3 from, Vector3 to, float seconds = 0.5f, float hold = 0f)
         {
             int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / EngineLoop.FrameTime));
             EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(from), UnityEngine.TouchPhase.Began);
@@ -123,6 +123,7 @@ namespace RoadTrip.Example
                 EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, (float)i / frames)), UnityEngine.TouchPhase.Moved);
                 EngineLoop.Step();
             }
+            EngineLoop.Run(hold);
             EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(to), UnityEngine.TouchPhase.Ended);
             EngineLoop.Step();
         }

@@ -1,0 +1,95 @@
+// The driving scene as its scene file would make it: the scene's controller, the camera following the
+// vehicle, the trip, a vehicle of each type of which the story's is shown, and Jinja and her suitcase
+// standing on the road in front of it.
+using System;
+using System.Linq;
+using RoadTrip.Core;
+using RoadTrip.Driving;
+using RoadTrip.Terrain;
+using UnityEngine;
+
+namespace RoadTrip.Example
+{
+    public static class DrivingScene
+    {
+        public static void Build()
+        {
+            // Started on its own, the scene takes the car, as the garage would have chosen it.
+            if (StoryManager.Instance.Vehicle == VehicleType.None)
+            {
+                StoryManager.Instance.Vehicle = VehicleType.Car;
+            }
+
+            GameObject root = new GameObject("Driving");
+            root.SetActive(false);
+            DrivingController controller = root.AddComponent<DrivingController>();
+            Prefabs.Camera(root.transform).gameObject.AddComponent<CameraController>();
+            // The trip is laid from a set seed: it starts with two flat tiles, where the vehicle waits.
+            Art.Set(TripPrefabs.Trips(root.transform, "Road Trip").GetComponentInChildren<TripBuilder>(true), "m_randomSeed", 1);
+
+            GameObject vehicles = Art.Child(root.transform, "Vehicles");
+            vehicles.AddComponent<VehicleMultiplexer>();
+            foreach (VehicleType type in Enum.GetValues(typeof(VehicleType)).Cast<VehicleType>().Skip(1))
+            {
+                VehiclePrefab.Build(vehicles.transform, type).transform.position = new Vector3(2f, 0.5f, 0f);
+            }
+            DriverController driver = DriverPrefab.Build(root.transform);
+            driver.transform.position = new Vector3(4.5f, 1.5f, 0f);
+            SuitcaseController suitcase = DriverPrefab.Suitcase(root.transform);
+            suitcase.transform.position = new Vector3(6f, 1.5f, 0f);
+
+            Watch.Add(root, "driving", () => controller.State);
+            Watch.Add(root, "driver", () => driver.State + " (" + driver.Mux.Animator.name + ") " + (driver.Vehicle ? "in the vehicle" : "at " + Place(driver.transform.position)));
+            Watch.Add(root, "suitcase", () => suitcase.State + " " + (suitcase.Vehicle ? "in the trunk" : "at " + Place(suitcase.transform.position)) + (suitcase.ScaleTransform.localScale == Vector3.zero ? ", shrunk away" : ""));
+            Watch.Add(root, "vehicle", () => controller.Vehicle.Motor.State + " near x " + Mathf.RoundToInt(controller.Vehicle.transform.position.x / 5f) * 5);
+            root.SetActive(true);
+        }
+
+        /// <summary>A position to the nearest unit.</summary>
+        private static string Place(Vector3 position)
+        {
+            return "(" + Mathf.RoundToInt(position.x) + ", " + Mathf.RoundToInt(position.y) + ")";
+        }
+
+        /// <summary>A finger put down at one point of the world, moved to another, held there a moment, so that what it holds comes to rest, and lifted.</summary>
+        public static void Drag(Vector3 from, Vector3 to)
+        {
+            Program.Print("drag from " + Place(from) + " to " + Place(to));
+            FuelScene.Drag(from, to, 0.5f, 0.3f);
+        }
+
+        /// <summary>A finger held near the bottom of the screen at a share of its width for the seconds given.</summary>
+        public static void Hold(float across, float seconds)
+        {
+            Program.Print("hold at " + across.ToString("P0") + " of the screen's width for " + seconds + "s");
+            Vector2 position = new Vector2(across * Screen.width, 40f);
+            EngineLoop.SetTouch(1, position, UnityEngine.TouchPhase.Began);
+            EngineLoop.Run(seconds);
+            EngineLoop.SetTouch(1, position, UnityEngine.TouchPhase.Ended);
+            EngineLoop.Step();
+        }
+
+        /// <summary>
+        /// Once Jinja and the suitcase have landed, taps Jinja into her seat, drags the suitcase over the
+        /// vehicle and drops it into the trunk, then drives right, brakes, and waits until Jinja is bored.
+        /// </summary>
+        public static void Play()
+        {
+            DrivingController scene = UnityEngine.Object.FindObjectOfType<DrivingController>();
+            EngineLoop.Run(1f);
+
+            Program.Tap(Camera.main.WorldToScreenPoint(scene.Driver.Mux.Animator.Bounds.center));
+            EngineLoop.RunUntil(() => scene.Driver.Vehicle);
+            EngineLoop.Run(0.5f);
+
+            Drag(scene.Suitcase.Mux.Animator.Bounds.center, scene.Vehicle.Trunk.transform.position + Vector3.up * 1.5f);
+            EngineLoop.RunUntil(() => scene.State == DrivingState.Driving);
+            EngineLoop.Run(2f);
+
+            Hold(0.9f, 2f);
+            Hold(0.1f, 1.5f);
+            EngineLoop.RunUntil(() => scene.Driver.State == DriverState.VehicleTimeout, 10f);
+            EngineLoop.Run(1f);
+        }
+    }
+}
