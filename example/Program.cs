@@ -18,7 +18,7 @@ namespace RoadTrip.Example
             { "map", Tuple.Create<string, Action>("c0abe5ee54ef49c2b090d2e86c127e7a", MapScene.Build) },
             { "garage", Tuple.Create<string, Action>("9a4d0c6e2f1b4e57b3c8d2a1e6f70b19", GarageScene.Build) },
             { "packing", Tuple.Create<string, Action>("5e2b7f4c1d8a43e6a0b9c3d7f2e16a58", PackingScene.Build) },
-            { "driving", Tuple.Create<string, Action>("d41f8a27c6b34e0f9e5a1b2c7d3e8f60", () => new GameObject("Driving").AddComponent<Core.SceneController>()) },
+            { "driving", Tuple.Create<string, Action>("d41f8a27c6b34e0f9e5a1b2c7d3e8f60", DrivingScene.Build) },
             { "fuel", Tuple.Create<string, Action>("7b3e9d15a2c84f6b8d0e4a1c5f9b2d73", FuelScene.Build) },
         };
 
@@ -43,6 +43,9 @@ namespace RoadTrip.Example
                     break;
                 case "packing":
                     PackingScene.Play();
+                    break;
+                case "driving":
+                    DrivingScene.Play();
                     break;
                 case "fuel":
                     FuelScene.Play();

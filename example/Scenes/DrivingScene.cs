@@ -12,6 +12,9 @@ namespace RoadTrip.Example
 {
     public static class DrivingScene
     {
+        /// <summary>Where the pit stop stands along the road.</summary>
+        public const float PitStopX = 30f;
+
         public static void Build()
         {
             // Started on its own, the scene takes the car, as the garage would have chosen it.
@@ -37,6 +40,8 @@ namespace RoadTrip.Example
             driver.transform.position = new Vector3(4.5f, 1.5f, 0f);
             SuitcaseController suitcase = DriverPrefab.Suitcase(root.transform);
             suitcase.transform.position = new Vector3(6f, 1.5f, 0f);
+            PitStopPrefabs.Sensor(root.transform, new Vector2(PitStopX, 0f), Program.Reference("fuel"));
+            PitStopPrefabs.Rosie(root.transform, new Vector2(PitStopX + 3f, 0f));
 
             Watch.Add(root, "driving", () => controller.State);
             Watch.Add(root, "driver", () => driver.State + " (" + driver.Mux.Animator.name + ") " + (driver.Vehicle ? "in the vehicle" : "at " + Place(driver.transform.position)));
@@ -71,7 +76,8 @@ namespace RoadTrip.Example
 
         /// <summary>
         /// Once Jinja and the suitcase have landed, taps Jinja into her seat, drags the suitcase over the
-        /// vehicle and drops it into the trunk, then drives right, brakes, and waits until Jinja is bored.
+        /// vehicle and drops it into the trunk, then drives right, brakes, waits until Jinja is bored,
+        /// drives on to the pit stop and taps its sign.
         /// </summary>
         public static void Play()
         {
@@ -90,6 +96,18 @@ namespace RoadTrip.Example
             Hold(0.1f, 1.5f);
             EngineLoop.RunUntil(() => scene.Driver.State == DriverState.VehicleTimeout, 10f);
             EngineLoop.Run(1f);
+
+            Program.Print("drive on to the pit stop");
+            Vector2 gas = new Vector2(0.9f * Screen.width, 40f);
+            EngineLoop.SetTouch(1, gas, UnityEngine.TouchPhase.Began);
+            EngineLoop.RunUntil(() => scene.Vehicle.transform.position.x > PitStopX - 4f);
+            EngineLoop.SetTouch(1, gas, UnityEngine.TouchPhase.Ended);
+            EngineLoop.Step();
+            Hold(0.1f, 1f);
+            EngineLoop.RunUntil(() => scene.GetComponentInChildren<PitStop.PitStopSensor>().TouchArea.enabled, 10f);
+            Program.Print("the pit stop's sign pulses: tap it");
+            Program.Tap(Camera.main.WorldToScreenPoint(scene.GetComponentInChildren<PitStop.PitStopSensor>().transform.Find("Sign").position));
+            Program.WaitForNavigation();
         }
     }
 }

@@ -21,6 +21,7 @@ namespace RoadTrip.Example
             BoxCollider2D trigger = go.AddComponent<BoxCollider2D>();
             trigger.isTrigger = true;
             trigger.size = new Vector2(4f, 6f);
+            go.AddComponent<TriggerContact>();
             AudioSource sound = go.AddComponent<AudioSource>();
             sound.clip = Art.Clip("Pit Stop", 0.5f);
             sound.playOnAwake = false;

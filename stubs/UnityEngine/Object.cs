@@ -68,6 +68,16 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
+
+        public static T[] FindObjectsOfType<T>() where T : Component
+        {
+            var found = new List<T>();
+            foreach (T component in EngineLoop.ActiveComponents<T>())
+            {
+                if (!(component is Behaviour b) || b.enabled) found.Add(component);
+            }
+            return found.ToArray();
+        }
         #endregion
 
         #region Instantiate

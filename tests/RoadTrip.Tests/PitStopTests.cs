@@ -20,21 +20,6 @@ namespace RoadTrip.Tests
         private const float RosieX = 24f;
         private readonly List<string> m_Sounds = new List<string>();
 
-        /// <summary>The physics engine's part: tells the sensor of the vehicle's body in its trigger at each physics step.</summary>
-        private class TriggerContacts : MonoBehaviour
-        {
-            private bool m_Inside;
-
-            private void FixedUpdate()
-            {
-                Collider2D body = VehicleController.Current ? VehicleController.Current.Body.GetComponent<Collider2D>() : null;
-                bool inside = body && GetComponent<Collider2D>().bounds.Intersects(body.bounds);
-                if (inside) EngineLoop.SendMessage(gameObject, m_Inside ? "OnTriggerStay2D" : "OnTriggerEnter2D", body);
-                else if (m_Inside) EngineLoop.SendMessage(gameObject, "OnTriggerExit2D", body);
-                m_Inside = inside;
-            }
-        }
-
         public PitStopTests()
         {
             TripBuilder.ClearSavedTrip();
@@ -66,7 +51,7 @@ namespace RoadTrip.Tests
             GameObject vehicles = Art.Child(root.transform, "Vehicles");
             vehicles.AddComponent<VehicleMultiplexer>();
             VehiclePrefab.Build(vehicles.transform, VehicleType.Car).transform.position = new Vector3(4f, 0f, 0f);
-            PitStopPrefabs.Sensor(root.transform, new Vector2(SensorX, 0f), Fuel).gameObject.AddComponent<TriggerContacts>();
+            PitStopPrefabs.Sensor(root.transform, new Vector2(SensorX, 0f), Fuel);
             PitStopPrefabs.Rosie(root.transform, new Vector2(RosieX, 0f));
             root.SetActive(true);
         }
