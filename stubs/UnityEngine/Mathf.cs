@@ -66,7 +66,7 @@ namespace UnityEngine
             return SmoothDamp(current, target, ref currentVelocity, smoothTime);
         }
 
-        private static float DeltaAngle(float current, float target)
+        public static float DeltaAngle(float current, float target)
         {
             float delta = Repeat(target - current, 360f);
             return delta > 180f ? delta - 360f : delta;

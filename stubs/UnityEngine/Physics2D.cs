@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: 2D physics. Bodies fall by gravity and move by their velocities each
-// fixed step; colliders keep their shapes for bounds, OverlapPoint and raycasts. No contact is solved:
-// the host sends collision and trigger messages through EngineLoop.SendMessage.
+// fixed step, and spring joints pull them first; colliders keep their shapes for bounds, OverlapPoint and
+// raycasts. No contact is solved: the host sends collision and trigger messages through EngineLoop.SendMessage.
 using System;
 using System.Collections.Generic;
 
@@ -283,7 +283,52 @@ namespace UnityEngine
         public float distance { get { return m_Distance; } set { m_Distance = value; } }
     }
 
-    public sealed class SpringJoint2D : AnchoredJoint2D { }
+    /// <summary>A damped spring between the anchors of its own body and the connected body (or a world point).</summary>
+    public sealed class SpringJoint2D : AnchoredJoint2D
+    {
+        [SerializeField] private float m_Distance = 1f;
+        [SerializeField] private float m_DampingRatio;
+        [SerializeField] private float m_Frequency = 1f;
+
+        public float distance { get { return m_Distance; } set { m_Distance = value; } }
+        public float dampingRatio { get { return m_DampingRatio; } set { m_DampingRatio = value; } }
+        /// <summary>Cycles per second of the spring's swing.</summary>
+        public float frequency { get { return m_Frequency; } set { m_Frequency = value; } }
+
+        /// <summary>Pulls the bodies at their anchors along the line between them toward the spring's length.</summary>
+        internal void Pull()
+        {
+            Rigidbody2D body = GetComponent<Rigidbody2D>();
+            Rigidbody2D other = connectedBody;
+            Vector2 a = transform.TransformPoint(anchor);
+            Vector2 b = other != null ? (Vector2)other.transform.TransformPoint(connectedAnchor) : connectedAnchor;
+            Vector2 axis = b - a;
+            float length = axis.magnitude;
+            if (length < 1e-6f) return;
+            axis /= length;
+            float inverseMass = InverseMass(body) + InverseMass(other);
+            if (inverseMass <= 0f) return;
+            float mass = 1f / inverseMass;
+            float omega = 2f * Mathf.PI * m_Frequency;
+            float speed = Vector2.Dot(PointVelocity(other, b) - PointVelocity(body, a), axis);
+            float pull = mass * omega * omega * (length - m_Distance) + 2f * mass * m_DampingRatio * omega * speed;
+            if (body != null) body.AddForceAtPosition(axis * pull, a);
+            if (other != null) other.AddForceAtPosition(-axis * pull, b);
+        }
+
+        private static Vector2 PointVelocity(Rigidbody2D body, Vector2 point)
+        {
+            if (body == null) return Vector2.zero;
+            Vector2 r = point - body.worldCenterOfMass;
+            float spin = body.angularVelocity * Mathf.Deg2Rad;
+            return body.velocity + new Vector2(-spin * r.y, spin * r.x);
+        }
+
+        private static float InverseMass(Rigidbody2D body)
+        {
+            return body != null && body.bodyType == RigidbodyType2D.Dynamic ? 1f / Mathf.Max(body.mass, 0.0001f) : 0f;
+        }
+    }
 
     public struct RaycastHit2D
     {
@@ -353,6 +398,10 @@ namespace UnityEngine
 
         internal static void Step(float dt)
         {
+            foreach (SpringJoint2D spring in EngineLoop.ActiveComponents<SpringJoint2D>())
+            {
+                if (spring.enabled) spring.Pull();
+            }
             foreach (Rigidbody2D body in EngineLoop.ActiveComponents<Rigidbody2D>()) body.Step(dt);
         }
     }

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using JalteTra;
-using CalterelNavigation;
+using SagoNavigation;
 using PelneTra;
 using TalveLio;
 using Touch = PelneTra.Touch;

@@ -242,7 +242,10 @@ namespace RoadTrip.PitStop.Wash
 
             // Spawning Dirt; NEEDS to be a little delayed to render!
             StopAllCoroutines();
-            StartCoroutine(RespawnDirtSplatsCo());
+            if (CurrentWashingVehicle)
+            {
+                StartCoroutine(RespawnDirtSplatsCo());
+            }
         }
 
         private void DeleteDirtSplats()
@@ -338,7 +341,7 @@ namespace RoadTrip.PitStop.Wash
                 yield return null;
             }
 
-            if (CalterelNavigation.SceneNavigator.Instance != null)
+            if (SagoNavigation.SceneNavigator.Instance != null)
             {
                 NavigateToAutoExitScene();
             }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using CalterelNavigation;
+using SagoNavigation;
 using JalteTra;
 using TalveLio;
 using PelneTra;
@@ -493,7 +493,7 @@ namespace RoadTrip.PitStop.Wash
         {
             return ((Vector2)Transform.localPosition).sqrMagnitude <
                 0.001f &&
-                Mathf.Abs( Rotation ) < 0.5f;
+                Mathf.Abs( Mathf.DeltaAngle( Rotation, 0f ) ) < 0.5f;
         }
 
         private void MoveTowards( Vector3 targetPosition,
