@@ -20,6 +20,7 @@ namespace RoadTrip.Example
             { "packing", Tuple.Create<string, Action>("5e2b7f4c1d8a43e6a0b9c3d7f2e16a58", PackingScene.Build) },
             { "driving", Tuple.Create<string, Action>("d41f8a27c6b34e0f9e5a1b2c7d3e8f60", DrivingScene.Build) },
             { "fuel", Tuple.Create<string, Action>("7b3e9d15a2c84f6b8d0e4a1c5f9b2d73", FuelScene.Build) },
+            { "wash", Tuple.Create<string, Action>("2c8e5a9f7b1d46d3a4e0f6b8c1d9e7a2", WashScene.Build) },
         };
 
         public static int Main(string[] args)
@@ -49,6 +50,9 @@ namespace RoadTrip.Example
                     break;
                 case "fuel":
                     FuelScene.Play();
+                    break;
+                case "wash":
+                    WashScene.Play();
                     break;
             }
             return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
