@@ -34,6 +34,7 @@ namespace RoadTrip.Example
             GameObject body = Part("Body", vehicle.transform, new Vector2(0f, 1f), bodySize, "VehicleBody");
             body.AddComponent<BoxCollider2D>().size = bodySize;
             body.AddComponent<VehicleBody>();
+            body.AddComponent<VehicleBuoyancy>();
 
             foreach (float x in new[] { -1f, 1f })
             {

@@ -20,7 +20,7 @@ namespace RoadTrip.Tests
         /// The driving scene as far as the vehicle joins it: the scene and its following camera, a driver and
         /// a suitcase still to come, a road through the points that is all of the trip, and the vehicle at start.
         /// </summary>
-        private static VehicleController Scene(Vector2 start, params Vector2[] road)
+        internal static VehicleController Scene(Vector2 start, params Vector2[] road)
         {
             GameObject root = new GameObject("Driving");
             root.SetActive(false);
@@ -47,7 +47,7 @@ namespace RoadTrip.Tests
         }
 
         /// <summary>The driver and the suitcase get in, as their controllers tell the vehicle, and the drive begins.</summary>
-        private static void GetIn(VehicleController vehicle)
+        internal static void GetIn(VehicleController vehicle)
         {
             EngineLoop.Step();
             vehicle.OnDriverConnected(vehicle.Scene.Driver);

@@ -9,8 +9,8 @@ namespace RoadTrip.Driving.Interactive
 	public class Cupcake : MonoBehaviour {
 
 		[SerializeField]
-		protected LayerMask m_vehicleLayerMask;
-		public LayerMask LayerMaskVehicle {
+		protected UnityEngine.LayerMask m_vehicleLayerMask;
+		public UnityEngine.LayerMask LayerMaskVehicle {
 			get {return m_vehicleLayerMask;}
 			protected set {m_vehicleLayerMask = value;}
 		}
