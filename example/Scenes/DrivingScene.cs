@@ -22,6 +22,11 @@ namespace RoadTrip.Example
             {
                 StoryManager.Instance.Vehicle = VehicleType.Car;
             }
+            // Nor has the map chosen the host who waits at the destination: the bear waits.
+            if (StoryManager.Instance.Character == CharacterType.Unknown)
+            {
+                StoryManager.Instance.Character = CharacterType.Bear;
+            }
 
             GameObject root = new GameObject("Driving");
             root.SetActive(false);
@@ -48,6 +53,11 @@ namespace RoadTrip.Example
             Watch.Add(root, "suitcase", () => suitcase.State + " " + (suitcase.Vehicle ? "in the trunk" : "at " + Place(suitcase.transform.position)) + (suitcase.ScaleTransform.localScale == Vector3.zero ? ", shrunk away" : ""));
             Watch.Add(root, "vehicle", () => controller.Vehicle.Motor.State + " near x " + Mathf.RoundToInt(controller.Vehicle.transform.position.x / 5f) * 5);
             root.SetActive(true);
+
+            // The destination stands on the road three units before its end, once the trip has laid it.
+            Bounds road = TripBuilder.Current.RoadBounds;
+            Vector2 top = new Vector2(road.max.x - 3f, road.max.y + 1f);
+            DestinationPrefab.Build(root.transform, Physics2D.Raycast(top, -Vector2.up, float.PositiveInfinity, 1 << RoadTrip.LayerMask.NameToLayer("Road")).point, Program.Reference("map"));
         }
 
         /// <summary>A position to the nearest unit.</summary>

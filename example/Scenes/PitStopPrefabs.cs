@@ -15,16 +15,7 @@ namespace RoadTrip.Example
         /// </summary>
         public static PitStopSensor Sensor(Transform parent, Vector2 position, SceneReference nextScene)
         {
-            GameObject go = Art.Child(parent, "Pit Stop Sensor");
-            go.SetActive(false);
-            go.transform.position = position;
-            BoxCollider2D trigger = go.AddComponent<BoxCollider2D>();
-            trigger.isTrigger = true;
-            trigger.size = new Vector2(4f, 6f);
-            go.AddComponent<TriggerContact>();
-            AudioSource sound = go.AddComponent<AudioSource>();
-            sound.clip = Art.Clip("Pit Stop", 0.5f);
-            sound.playOnAwake = false;
+            GameObject go = Prefabs.RoadTrigger(parent, "Pit Stop Sensor", position, "Pit Stop");
 
             GameObject sign = Art.Child(go.transform, "Sign");
             sign.transform.localPosition = new Vector3(0f, 4f, 0f);

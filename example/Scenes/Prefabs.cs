@@ -24,6 +24,25 @@ namespace RoadTrip.Example
             return controller;
         }
 
+        /// <summary>
+        /// An inactive object standing on the road at the position, with a trigger around the road that the host
+        /// tells of the bodies in it, and a sound of its own that does not play on awake.
+        /// </summary>
+        public static GameObject RoadTrigger(Transform parent, string name, Vector2 position, string sound)
+        {
+            GameObject go = Art.Child(parent, name);
+            go.SetActive(false);
+            go.transform.position = position;
+            BoxCollider2D trigger = go.AddComponent<BoxCollider2D>();
+            trigger.isTrigger = true;
+            trigger.size = new Vector2(4f, 6f);
+            go.AddComponent<TriggerContact>();
+            AudioSource source = go.AddComponent<AudioSource>();
+            source.clip = Art.Clip(sound, 0.5f);
+            source.playOnAwake = false;
+            return go;
+        }
+
         /// <summary>The scene's camera, tagged as the main one, ten units in front of the scene.</summary>
         public static Camera Camera(Transform parent)
         {

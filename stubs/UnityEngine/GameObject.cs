@@ -61,8 +61,15 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             GameObject go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            Mesh mesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>();
+            if (type == PrimitiveType.Quad)
+            {
+                // A unit square facing the camera, with the mesh collider Unity gives it.
+                mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, -0.5f, 0f), new Vector3(-0.5f, 0.5f, 0f), new Vector3(0.5f, 0.5f, 0f) };
+                go.AddComponent<MeshCollider>();
+            }
             return go;
         }
 

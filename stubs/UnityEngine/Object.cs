@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.Serialization;
 
 namespace UnityEngine
 {
@@ -195,12 +196,19 @@ namespace UnityEngine
             }
             if (type.IsValueType || type.IsDefined(typeof(SerializableAttribute), false))
             {
-                object copy = type.IsValueType ? value : Activator.CreateInstance(type, true);
+                object copy = type.IsValueType ? value : New(type);
                 if (type.IsValueType && type.Namespace == "UnityEngine") return value;
                 CopySerialized(value, copy, map);
                 return copy;
             }
             return value;
+        }
+
+        /// <summary>A serializable class made as Unity's serializer makes it: by its parameterless constructor, if it has one.</summary>
+        private static object New(Type type)
+        {
+            bool parameterless = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            return parameterless ? Activator.CreateInstance(type, true) : FormatterServices.GetUninitializedObject(type);
         }
         #endregion
     }

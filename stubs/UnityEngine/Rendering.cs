@@ -110,7 +110,7 @@ namespace UnityEngine
     {
         [SerializeField] private Shader m_Shader;
 
-        public Material(Shader shader) { m_Shader = shader; }
+        public Material(Shader shader) { m_Shader = shader; name = ""; }
         private Material() { }
 
         public Color color { get; set; } = Color.white;

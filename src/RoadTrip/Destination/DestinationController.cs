@@ -3,6 +3,7 @@ using UnityEngine.Audio;
 using System.Collections;
 using SolsaRel.Scenes;
 using PelneTra;
+using DradeFen;
 using RoadTrip.Core;
 using RoadTrip.Driving;
 using Buf = JalteTra;

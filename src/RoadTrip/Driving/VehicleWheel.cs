@@ -43,6 +43,7 @@ namespace RoadTrip.Driving {
 		[SerializeField] protected float m_RecentCollisionDuration = 0.1f;
 
 		[System.NonSerialized] protected MeshAnimator m_Animator;
+		[System.NonSerialized] protected float m_Brake;
 		[System.NonSerialized] protected Vector3 m_AxlePosition;
 		[System.NonSerialized] protected CircleCollider2D m_Collider;
 		[System.NonSerialized] protected float m_FallSpeed;
@@ -248,6 +249,7 @@ namespace RoadTrip.Driving {
 					break;
 			}
 
+			this.m_Brake = brake;
 			float change = Mathf.MoveTowards(speed, target, rate * Time.fixedDeltaTime) - speed;
 			this.CanDecelerate = this.IsCollidingWithRoad && Mathf.Abs(speed) > 0.01f;
 			this.ShouldDecelerate = Mathf.Abs(target) < Mathf.Abs(speed) || target * speed < 0f;
@@ -309,6 +311,12 @@ namespace RoadTrip.Driving {
 				float lever = center.x - this.Vehicle.Transform.position.x;
 				this.RestOnRoad(depth, lever);
 				body.velocity -= normal * Mathf.Min(normalSpeed, 0f);
+				Vector2 tangent = new Vector2(normal.y, -normal.x);
+				float slide = Vector2.Dot(body.velocity, tangent);
+				if (Mathf.Abs(slide) < this.m_BrakeDeceleration * this.m_Brake * Time.fixedDeltaTime) {
+					// Once the brake can stop the vehicle within a step, the braked wheel's grip on the road holds it still.
+					body.velocity -= tangent * slide;
+				}
 				if (body.angularVelocity * lever < 0f) {
 					body.angularVelocity = 0f;
 				}
