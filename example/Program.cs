@@ -25,7 +25,13 @@ namespace RoadTrip.Example
 
         public static int Main(string[] args)
         {
-            string first = args.Length > 0 ? args[0] : "map";
+            if (args.Length == 0)
+            {
+                PlayTheWholeTrip();
+                return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
+            }
+
+            string first = args[0];
             if (!Scenes.ContainsKey(first))
             {
                 Console.Error.WriteLine("unknown scene '" + first + "'; scenes: " + string.Join(", ", Scenes.Keys));
@@ -56,6 +62,23 @@ namespace RoadTrip.Example
                     break;
             }
             return EngineLoop.Exceptions.Count == 0 ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The whole game: the map, the garage, packing, the drive with a stop at the fuel pump and back,
+        /// and the arrival, after which the game is back on the map.
+        /// </summary>
+        public static void PlayTheWholeTrip()
+        {
+            Start();
+            NavigateTo("map");
+            MapScene.Play();
+            GarageScene.Play();
+            PackingScene.Play();
+            DrivingScene.Play();
+            FuelScene.Play();
+            DrivingScene.Arrive();
+            Print("the trip is over: back on the " + NameOf(Scenes["map"].Item1));
         }
 
         /// <summary>Registers the scenes and what is printed of the story, sounds and navigation.</summary>

@@ -33,20 +33,23 @@ namespace RoadTrip.Example
             DrivingController controller = root.AddComponent<DrivingController>();
             Prefabs.Camera(root.transform).gameObject.AddComponent<CameraController>();
             // The trip is laid from a set seed: it starts with two flat tiles, where the vehicle waits.
-            Art.Set(TripPrefabs.Trips(root.transform, "Road Trip").GetComponentInChildren<TripBuilder>(true), "m_randomSeed", 1);
+            TripBuilder trip = TripPrefabs.Trips(root.transform, "Road Trip").GetComponentInChildren<TripBuilder>(true);
+            Art.Set(trip, "m_randomSeed", 1);
+            RoadsidePrefabs.Clouds(trip.transform);
 
             GameObject vehicles = Art.Child(root.transform, "Vehicles");
             vehicles.AddComponent<VehicleMultiplexer>();
             foreach (VehicleType type in Enum.GetValues(typeof(VehicleType)).Cast<VehicleType>().Skip(1))
             {
-                VehiclePrefab.Build(vehicles.transform, type).transform.position = new Vector3(2f, 0.5f, 0f);
+                VehicleController vehicle = VehiclePrefab.Build(vehicles.transform, type);
+                vehicle.transform.position = new Vector3(2f, 0.5f, 0f);
+                if (type == VehicleType.Truck) RoadsidePrefabs.IceCream(vehicle.transform);
+                if (type == VehicleType.Bike) RoadsidePrefabs.Bubbles(vehicle.transform);
             }
             DriverController driver = DriverPrefab.Build(root.transform);
             driver.transform.position = new Vector3(4.5f, 1.5f, 0f);
             SuitcaseController suitcase = DriverPrefab.Suitcase(root.transform);
             suitcase.transform.position = new Vector3(6f, 1.5f, 0f);
-            PitStopPrefabs.Sensor(root.transform, new Vector2(PitStopX, 0f), Program.Reference("fuel"));
-            PitStopPrefabs.Rosie(root.transform, new Vector2(PitStopX + 3f, 0f));
 
             Watch.Add(root, "driving", () => controller.State);
             Watch.Add(root, "driver", () => driver.State + " (" + driver.Mux.Animator.name + ") " + (driver.Vehicle ? "in the vehicle" : "at " + Place(driver.transform.position)));
@@ -58,6 +61,9 @@ namespace RoadTrip.Example
             Bounds road = TripBuilder.Current.RoadBounds;
             Vector2 top = new Vector2(road.max.x - 3f, road.max.y + 1f);
             DestinationPrefab.Build(root.transform, Physics2D.Raycast(top, -Vector2.up, float.PositiveInfinity, 1 << RoadTrip.LayerMask.NameToLayer("Road")).point, Program.Reference("map"));
+            PitStopPrefabs.Sensor(root.transform, DrivingRoadside.OnRoad(PitStopX), Program.Reference("fuel"));
+            PitStopPrefabs.Rosie(root.transform, DrivingRoadside.OnRoad(PitStopX + 3f));
+            DrivingRoadside.Place(root.transform);
         }
 
         /// <summary>A position to the nearest unit.</summary>
@@ -105,6 +111,7 @@ namespace RoadTrip.Example
             Hold(0.9f, 2f);
             Hold(0.1f, 1.5f);
             EngineLoop.RunUntil(() => scene.Driver.State == DriverState.VehicleTimeout, 10f);
+            DrivingRoadside.TapCloudMonster();
             EngineLoop.Run(1f);
 
             Program.Print("drive on to the pit stop");
@@ -117,6 +124,23 @@ namespace RoadTrip.Example
             EngineLoop.RunUntil(() => scene.GetComponentInChildren<PitStop.PitStopSensor>().TouchArea.enabled, 10f);
             Program.Print("the pit stop's sign pulses: tap it");
             Program.Tap(Camera.main.WorldToScreenPoint(scene.GetComponentInChildren<PitStop.PitStopSensor>().transform.Find("Sign").position));
+            Program.WaitForNavigation();
+        }
+
+        /// <summary>
+        /// Back from the pit stop on the saved trip, drives on to the destination, where the autopilot
+        /// parks the vehicle, and runs the arrival until the game has gone on to the next scene.
+        /// </summary>
+        public static void Arrive()
+        {
+            DrivingController scene = UnityEngine.Object.FindObjectOfType<DrivingController>();
+            EngineLoop.Run(1f);
+            Program.Print("drive on to the destination");
+            Vector2 gas = new Vector2(0.9f * Screen.width, 40f);
+            EngineLoop.SetTouch(1, gas, UnityEngine.TouchPhase.Began);
+            EngineLoop.RunUntil(() => scene.State == DrivingState.StoppingAtDestination, 60f);
+            EngineLoop.SetTouch(1, gas, UnityEngine.TouchPhase.Ended);
+            EngineLoop.Step();
             Program.WaitForNavigation();
         }
     }

@@ -41,16 +41,21 @@ namespace RoadTrip.Example
 
             GameObject vehicles = Art.Child(root.transform, "Vehicles");
             vehicles.AddComponent<VehicleMultiplexer>();
-            GameObject car = Art.Child(vehicles.transform, "Car");
-            car.transform.localPosition = new Vector3(-3f, -2f, 0f);
-            car.AddComponent<AudioSource>().clip = Art.Clip("Tank Close", 0.5f);
-            GameObject tank = Art.Child(car.transform, "Tank");
-            tank.transform.localPosition = new Vector3(1.5f, 1f, 0f);
-            Art.Animators(tank, 4, "Close", "Open");
-            FuelingVehicle vehicle = car.AddComponent<FuelingVehicle>();
-            Art.Set(vehicle, "m_vehicleType", VehicleType.Car);
-            Art.Set(vehicle, "m_fuelType", FuelType.Gas);
-            Art.Set(vehicle, "m_fuelTankPosition", tank);
+            // A vehicle of each type, each taking its own fuel: the story's is shown.
+            FuelType[] fuels = { FuelType.Gas, FuelType.Gas, FuelType.Diesel, FuelType.Premium };
+            foreach (VehicleType type in Enum.GetValues(typeof(VehicleType)).Cast<VehicleType>().Skip(1))
+            {
+                GameObject car = Art.Child(vehicles.transform, type.ToString());
+                car.transform.localPosition = new Vector3(-3f, -2f, 0f);
+                car.AddComponent<AudioSource>().clip = Art.Clip("Tank Close", 0.5f);
+                GameObject tank = Art.Child(car.transform, "Tank");
+                tank.transform.localPosition = new Vector3(1.5f, 1f, 0f);
+                Art.Animators(tank, 4, "Close", "Open");
+                FuelingVehicle vehicle = car.AddComponent<FuelingVehicle>();
+                Art.Set(vehicle, "m_vehicleType", type);
+                Art.Set(vehicle, "m_fuelType", fuels[(int)type]);
+                Art.Set(vehicle, "m_fuelTankPosition", tank);
+            }
 
             GameObject pumpObject = Art.Child(root.transform, "Pump");
             pumpObject.transform.localPosition = new Vector3(4f, -1f, 0f);

@@ -214,8 +214,7 @@ namespace RoadTrip.Example
             Program.Tap(Screen(exit.position));
             EngineLoop.RunUntil(() => packing.Suitcase.SuitcaseLid.IsClosed);
             Program.Print("packed: " + Holds(packing.Suitcase));
-            EngineLoop.RunUntil(() => SagoNavigation.SceneNavigator.Instance.IsNavigating);
-            Program.Print("going on to the next scene");
+            Program.WaitForNavigation();
         }
     }
 }

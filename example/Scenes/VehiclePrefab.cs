@@ -43,6 +43,7 @@ namespace RoadTrip.Example
                 wheel.AddComponent<Rigidbody2D>().mass = 10f;
                 wheel.AddComponent<CircleCollider2D>().radius = WheelRadius;
                 wheel.AddComponent<VehicleWheel>();
+                wheel.AddComponent<WheelContact>();
             }
 
             Art.Child(vehicle.transform, "DriverAnchor").AddComponent<DriverAnchor>().transform.localPosition = new Vector3(0.4f, 1.6f, -0.1f);
