@@ -128,6 +128,22 @@ namespace RoadTrip.Example
             EngineLoop.RunUntil(() => !SceneNavigator.Instance.IsNavigating);
         }
 
+        /// <summary>A finger put down at one point of the world, moved to another over the seconds given, held there for the seconds given, and lifted.</summary>
+        public static void Drag(Vector3 from, Vector3 to, float seconds = 0.5f, float hold = 0f)
+        {
+            int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / EngineLoop.FrameTime));
+            EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(from), UnityEngine.TouchPhase.Began);
+            EngineLoop.Step();
+            for (int i = 1; i <= frames; i++)
+            {
+                EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, (float)i / frames)), UnityEngine.TouchPhase.Moved);
+                EngineLoop.Step();
+            }
+            EngineLoop.Run(hold);
+            EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(to), UnityEngine.TouchPhase.Ended);
+            EngineLoop.Step();
+        }
+
         public static void Tap(Vector2 position)
         {
             Print("tap at " + position);

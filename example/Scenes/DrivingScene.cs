@@ -76,7 +76,7 @@ namespace RoadTrip.Example
         public static void Drag(Vector3 from, Vector3 to)
         {
             Program.Print("drag from " + Place(from) + " to " + Place(to));
-            FuelScene.Drag(from, to, 0.5f, 0.3f);
+            Program.Drag(from, to, 0.5f, 0.3f);
         }
 
         /// <summary>A finger held near the bottom of the screen at a share of its width for the seconds given.</summary>

@@ -117,22 +117,6 @@ namespace RoadTrip.Example
             Art.Set(nozzle, "m_soundLoopPumping", Art.Clip("Pumping Loop", 1f));
         }
 
-        /// <summary>A finger put down at one point of the world, moved to another over the seconds given, held there for the seconds given, and lifted.</summary>
-        public static void Drag(Vector3 from, Vector3 to, float seconds = 0.5f, float hold = 0f)
-        {
-            int frames = Mathf.Max(1, Mathf.RoundToInt(seconds / EngineLoop.FrameTime));
-            EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(from), UnityEngine.TouchPhase.Began);
-            EngineLoop.Step();
-            for (int i = 1; i <= frames; i++)
-            {
-                EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(Vector3.Lerp(from, to, (float)i / frames)), UnityEngine.TouchPhase.Moved);
-                EngineLoop.Step();
-            }
-            EngineLoop.Run(hold);
-            EngineLoop.SetTouch(0, Camera.main.WorldToScreenPoint(to), UnityEngine.TouchPhase.Ended);
-            EngineLoop.Step();
-        }
-
         /// <summary>
         /// Drags the nozzle into the tank, lets the tank fill, taps the nozzle to hang it back on the pump,
         /// and runs until the scene has gone on. Started on its own, the scene first takes the car and a
@@ -151,7 +135,7 @@ namespace RoadTrip.Example
             Program.Print("backdrop: " + UnityEngine.Object.FindObjectOfType<LocationMultiplexer>().ActiveLocation.LocationType + ", nozzle: " + nozzle.name);
 
             Program.Print("drag the nozzle to the tank");
-            Drag(nozzle.Position, FuelingVehicle.Current.FuelTankPosition);
+            Program.Drag(nozzle.Position, FuelingVehicle.Current.FuelTankPosition);
             EngineLoop.RunUntil(() => nozzle.IsFuelFull);
             EngineLoop.Run(0.5f);
 

@@ -87,7 +87,7 @@ namespace RoadTrip.Example
 
             Program.Print("drag the row one vehicle to the left");
             Vector3 centre = garage.ScrollArea.CurrentVehicle.transform.position;
-            FuelScene.Drag(centre, centre + Vector3.left * Spacing);
+            Program.Drag(centre, centre + Vector3.left * Spacing);
             EngineLoop.Run(0.5f);
 
             Program.Print("tap the continue button");

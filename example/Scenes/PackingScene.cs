@@ -173,19 +173,10 @@ namespace RoadTrip.Example
             return Camera.main.WorldToScreenPoint(world);
         }
 
-        /// <summary>A finger put down on one point, moved to another in steps, held there, and lifted.</summary>
+        /// <summary>A finger put down on one point, moved to another, held there a moment, and lifted.</summary>
         public static void Drag(Vector3 from, Vector3 to)
         {
-            EngineLoop.SetTouch(0, Screen(from), UnityEngine.TouchPhase.Began);
-            EngineLoop.Step();
-            for (int i = 1; i <= 20; i++)
-            {
-                EngineLoop.SetTouch(0, Screen(Vector3.Lerp(from, to, i / 20f)), UnityEngine.TouchPhase.Moved);
-                EngineLoop.Step();
-            }
-            EngineLoop.Step(10);
-            EngineLoop.SetTouch(0, Screen(to), UnityEngine.TouchPhase.Ended);
-            EngineLoop.Step();
+            Program.Drag(from, to, 20 * EngineLoop.FrameTime, 10 * EngineLoop.FrameTime);
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace RoadTrip.Tests
         public void DraggingTheNozzleToTheTankFillsItAtThePumpsRateThenATapHangsTheNozzleBackAndTheTankCloses()
         {
             Vector3 rest = Nozzle.Position;
-            FuelScene.Drag(rest, TankPosition);
+            Program.Drag(rest, TankPosition);
             Assert.Equal(new[] { "PickUp" }, m_Sounds);
             Assert.Equal("Open", Tank);
 

@@ -118,18 +118,18 @@ namespace RoadTrip.Tests
         public void TheRowScrollsOnlyOnceTheDoorIsOpenStopsAtItsEndsAndSettlesWithTheNearestVehicleAtTheCentreForContinueToPick()
         {
             Vector3 centre = Vehicle(VehicleType.Car).transform.position;
-            FuelScene.Drag(centre, centre + Vector3.left * 5f);
+            Program.Drag(centre, centre + Vector3.left * 5f);
             Assert.Equal(0f, RowPosition);
 
             OpenDoor();
-            FuelScene.Drag(centre, centre + Vector3.right * 3f);
+            Program.Drag(centre, centre + Vector3.right * 3f);
             Assert.Equal(0f, RowPosition, 4);
-            FuelScene.Drag(centre, centre + Vector3.left * 5f);
+            Program.Drag(centre, centre + Vector3.left * 5f);
             Assert.Equal(-5f, RowPosition, 3);
             EngineLoop.Run(0.5f);
             Assert.Equal(-GarageScene.Spacing, RowPosition, 4);
             Assert.Same(Vehicle(VehicleType.Truck), Garage.ScrollArea.CurrentVehicle);
-            FuelScene.Drag(centre, centre + Vector3.left * 30f);
+            Program.Drag(centre, centre + Vector3.left * 30f);
             Assert.Equal(-2f * GarageScene.Spacing, RowPosition, 4);
 
             Tap(Garage.ContinueButton.transform.position);
@@ -141,9 +141,9 @@ namespace RoadTrip.Tests
         {
             OpenDoor();
             Vector3 button = Garage.ContinueButton.transform.position;
-            FuelScene.Drag(button, button + Vector3.left * 3f);
+            Program.Drag(button, button + Vector3.left * 3f);
 
-            Assert.Empty(m_Sounds.Where(sound => sound == "Tap"));
+            Assert.DoesNotContain("Tap", m_Sounds);
             Assert.Equal(VehicleType.None, StoryManager.Instance.Vehicle);
             Assert.True(Garage.ContinueButton.TouchArea.enabled);
             Assert.True(TouchDispatcher.Instance.enabled);
