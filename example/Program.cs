@@ -93,6 +93,7 @@ namespace RoadTrip.Example
             UnityEngine.Object.DontDestroyOnLoad(host);
             Watch.Add(host, "story", () => StoryManager.Instance.Character + " in " + StoryManager.Instance.Location + ", vehicle " + StoryManager.Instance.Vehicle);
             Watch.Add(host, "navigating", () => SceneNavigator.Instance.IsNavigating);
+            Watch.Add(host, "touch dispatch", () => PelneTra.TouchDispatcher.Instance.enabled ? "on" : "off");
         }
 
         public static void Print(string line)

@@ -11,21 +11,15 @@ using Xunit;
 
 namespace RoadTrip.Tests
 {
-    public class FuelTests : EngineTest
+    public class FuelTests : PitStopSceneTest
     {
-        private static readonly SceneReference Road = new SceneReference { Guid = "road" };
-        private readonly List<string> m_Sounds = new List<string>();
-        private int m_RoadsLoaded;
-
-        public FuelTests()
+        public FuelTests() : base("fuel", road =>
         {
             StoryManager.Instance.Location = LocationType.Egypt;
             StoryManager.Instance.Vehicle = VehicleType.Car;
-            EngineLoop.RegisterScene("fuel", () => FuelScene.Build(Road));
-            EngineLoop.RegisterScene(Road.Guid, () => { m_RoadsLoaded++; new GameObject("Road").AddComponent<Core.SceneController>(); });
-            EngineLoop.SoundStarted += source => m_Sounds.Add(source.clip.name);
-            SceneNavigator.Instance.NavigateToScene(new SceneReference { Guid = "fuel" }, FadeTransition.Create(), FadeTransition.Create());
-            EngineLoop.RunUntil(() => !SceneNavigator.Instance.IsNavigating);
+            FuelScene.Build(road);
+        })
+        {
         }
 
         private static FuelSceneController Scene { get { return Object.FindObjectOfType<FuelSceneController>(); } }

@@ -12,20 +12,14 @@ using Xunit;
 
 namespace RoadTrip.Tests
 {
-    public class WashTests : EngineTest
+    public class WashTests : PitStopSceneTest
     {
-        private static readonly SceneReference Road = new SceneReference { Guid = "road" };
-        private readonly List<string> m_Sounds = new List<string>();
-        private int m_RoadsLoaded;
-
-        public WashTests()
+        public WashTests() : base("wash", road =>
         {
             StoryManager.Instance.Vehicle = VehicleType.Car;
-            EngineLoop.RegisterScene("wash", () => WashScene.Build(Road));
-            EngineLoop.RegisterScene(Road.Guid, () => { m_RoadsLoaded++; new GameObject("Road").AddComponent<Core.SceneController>(); });
-            EngineLoop.SoundStarted += source => m_Sounds.Add(source.clip.name);
-            SceneNavigator.Instance.NavigateToScene(new SceneReference { Guid = "wash" }, FadeTransition.Create(), FadeTransition.Create());
-            EngineLoop.RunUntil(() => !SceneNavigator.Instance.IsNavigating);
+            WashScene.Build(road);
+        })
+        {
             Rest = Body.position;
             m_Sounds.Clear();
         }
