@@ -17,19 +17,9 @@ namespace RoadTrip.Example
 
         public static void Build()
         {
-            // Started on its own, the scene takes the car, as the garage would have chosen it.
-            if (StoryManager.Instance.Vehicle == VehicleType.None)
-            {
-                StoryManager.Instance.Vehicle = VehicleType.Car;
-            }
-            // Nor has the map chosen the host who waits at the destination: the bear waits.
-            if (StoryManager.Instance.Character == CharacterType.Unknown)
-            {
-                StoryManager.Instance.Character = CharacterType.Bear;
-            }
-
             GameObject root = new GameObject("Driving");
             root.SetActive(false);
+            Prefabs.Story(root);
             DrivingController controller = root.AddComponent<DrivingController>();
             Prefabs.Camera(root.transform).gameObject.AddComponent<CameraController>();
             // The trip is laid from a set seed: it starts with two flat tiles, where the vehicle waits.

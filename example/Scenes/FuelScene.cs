@@ -24,6 +24,7 @@ namespace RoadTrip.Example
         {
             GameObject root = new GameObject("Fuel");
             root.SetActive(false);
+            Prefabs.Story(root);
             FuelSceneController controller = root.AddComponent<FuelSceneController>();
             Art.Set(controller, "m_AutoExitScene", autoExitScene);
             Art.Set(controller, "m_HackPreloadResources", new SolsaRel.Resources.ResourceReference[0]);
@@ -119,17 +120,10 @@ namespace RoadTrip.Example
 
         /// <summary>
         /// Drags the nozzle into the tank, lets the tank fill, taps the nozzle to hang it back on the pump,
-        /// and runs until the scene has gone on. Started on its own, the scene first takes the car and a
-        /// place, as the map and the garage would have chosen them, and comes in again.
+        /// and runs until the scene has gone on.
         /// </summary>
         public static void Play()
         {
-            if (StoryManager.Instance.Vehicle == VehicleType.None)
-            {
-                StoryManager.Instance.Location = LocationType.Canada;
-                StoryManager.Instance.Vehicle = VehicleType.Car;
-                Program.NavigateTo("fuel");
-            }
             FuelNozzle nozzle = UnityEngine.Object.FindObjectOfType<FuelNozzleMultiplexer>().ActiveNozzle;
             FuelPump pump = UnityEngine.Object.FindObjectOfType<FuelPump>();
             Program.Print("backdrop: " + UnityEngine.Object.FindObjectOfType<LocationMultiplexer>().ActiveLocation.LocationType + ", nozzle: " + nozzle.name);

@@ -43,6 +43,18 @@ namespace RoadTrip.Example
             return go;
         }
 
+        /// <summary>
+        /// The scene's story helper, which gives the story what the map and the garage would have chosen
+        /// when the scene is played on its own: the bear in Canada, with the car.
+        /// </summary>
+        public static void Story(GameObject root)
+        {
+            Core.StoryHelper story = root.AddComponent<Core.StoryHelper>();
+            story.Character = CharacterType.Bear;
+            story.Location = LocationType.Canada;
+            story.Vehicle = VehicleType.Car;
+        }
+
         /// <summary>The scene's camera, tagged as the main one, ten units in front of the scene.</summary>
         public static Camera Camera(Transform parent)
         {

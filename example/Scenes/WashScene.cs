@@ -25,6 +25,7 @@ namespace RoadTrip.Example
         {
             GameObject root = new GameObject("Wash");
             root.SetActive(false);
+            Prefabs.Story(root);
             WashSceneController controller = root.AddComponent<WashSceneController>();
             Art.Set(controller, "m_AutoExitScene", autoExitScene);
             Art.Set(controller, "m_HackPreloadResources", new SolsaRel.Resources.ResourceReference[0]);
@@ -49,7 +50,10 @@ namespace RoadTrip.Example
             GameObject vehicles = Art.Child(root.transform, "Vehicles");
             vehicles.transform.localPosition = new Vector3(-1f, FloorY, 0f);
             vehicles.AddComponent<VehicleMultiplexer>();
-            Vehicle(vehicles.transform, VehicleType.Car);
+            foreach (VehicleType type in System.Enum.GetValues(typeof(VehicleType)).Cast<VehicleType>().Skip(1))
+            {
+                Vehicle(vehicles.transform, type);
+            }
 
             MelvoRo.MeshAnimator sparkle = Art.Animator("Sparkle", Art.Animation(10, 30), root.transform);
             sparkle.transform.localPosition = new Vector3(-1f, FloorY + 1f, -2f);
@@ -238,17 +242,10 @@ namespace RoadTrip.Example
 
         /// <summary>
         /// Scrubs the car with the sponge, taps the sponge to sweep it across by itself, then rinses with
-        /// the hose, until every splat is gone, and runs until the scene has gone on. Started on its own,
-        /// the scene first takes the car, as the garage would have chosen it, and comes in again.
+        /// the hose, until every splat is gone, and runs until the scene has gone on.
         /// </summary>
         public static void Play()
         {
-            if (StoryManager.Instance.Vehicle == VehicleType.None)
-            {
-                StoryManager.Instance.Location = LocationType.Canada;
-                StoryManager.Instance.Vehicle = VehicleType.Car;
-                Program.NavigateTo("wash");
-            }
             WashSceneController scene = Object.FindObjectOfType<WashSceneController>();
             EngineLoop.RunUntil(() => scene.SpawnedDirtSplats != null);
             Bounds body = scene.CurrentWashingVehicle.MaskCollider.bounds;

@@ -242,10 +242,7 @@ namespace RoadTrip.PitStop.Wash
 
             // Spawning Dirt; NEEDS to be a little delayed to render!
             StopAllCoroutines();
-            if (CurrentWashingVehicle)
-            {
-                StartCoroutine(RespawnDirtSplatsCo());
-            }
+            StartCoroutine(RespawnDirtSplatsCo());
         }
 
         private void DeleteDirtSplats()
