@@ -22,13 +22,8 @@ namespace RoadTrip.Example
         /// <summary>The scene, going on to the given scene once the stop is over.</summary>
         public static void Build(SceneReference autoExitScene)
         {
-            GameObject root = new GameObject("Fuel");
-            root.SetActive(false);
-            Prefabs.Story(root);
-            FuelSceneController controller = root.AddComponent<FuelSceneController>();
-            Art.Set(controller, "m_AutoExitScene", autoExitScene);
-            Art.Set(controller, "m_HackPreloadResources", new SolsaRel.Resources.ResourceReference[0]);
-            Art.Set(controller, "m_autoExitTime", 8f);
+            FuelSceneController controller = Prefabs.PitStopRoot<FuelSceneController>("Fuel", autoExitScene, 8f);
+            GameObject root = controller.gameObject;
             Art.Set(controller, "m_fullTankAutoExitTime", 2f);
             Art.Set(controller, "m_autoExitFuelMinimum", 5);
             Prefabs.Camera(root.transform);

@@ -55,6 +55,22 @@ namespace RoadTrip.Example
             story.Vehicle = VehicleType.Car;
         }
 
+        /// <summary>
+        /// A pit stop scene's root, still inactive, with its story helper and its controller, which goes on
+        /// to the given scene after its wait.
+        /// </summary>
+        public static T PitStopRoot<T>(string name, SolsaRel.Scenes.SceneReference autoExitScene, float autoExitTime) where T : PitStop.PitStopSceneController
+        {
+            GameObject root = new GameObject(name);
+            root.SetActive(false);
+            Story(root);
+            T controller = root.AddComponent<T>();
+            Art.Set(controller, "m_AutoExitScene", autoExitScene);
+            Art.Set(controller, "m_HackPreloadResources", new SolsaRel.Resources.ResourceReference[0]);
+            Art.Set(controller, "m_autoExitTime", autoExitTime);
+            return controller;
+        }
+
         /// <summary>The scene's camera, tagged as the main one, ten units in front of the scene.</summary>
         public static Camera Camera(Transform parent)
         {

@@ -23,13 +23,8 @@ namespace RoadTrip.Example
         /// <summary>The scene, going on to the given scene once the car is clean.</summary>
         public static void Build(SceneReference autoExitScene)
         {
-            GameObject root = new GameObject("Wash");
-            root.SetActive(false);
-            Prefabs.Story(root);
-            WashSceneController controller = root.AddComponent<WashSceneController>();
-            Art.Set(controller, "m_AutoExitScene", autoExitScene);
-            Art.Set(controller, "m_HackPreloadResources", new SolsaRel.Resources.ResourceReference[0]);
-            Art.Set(controller, "m_autoExitTime", 3f);
+            WashSceneController controller = Prefabs.PitStopRoot<WashSceneController>("Wash", autoExitScene, 3f);
+            GameObject root = controller.gameObject;
             Prefabs.Camera(root.transform);
 
             // The prefabs the scene spawns from, kept out of the scene as prefab files are.
