@@ -1,6 +1,7 @@
 // The things along the driving scene's road, one of each, set on the road once the trip is laid: they
 // react as the vehicle passes them or a finger taps them.
 using MelvoRo;
+using RoadTrip.Driving;
 using UnityEngine;
 
 namespace RoadTrip.Example
@@ -25,7 +26,7 @@ namespace RoadTrip.Example
             Program.Tap(Camera.main.WorldToScreenPoint(GameObject.Find("Cloud Monster").GetComponentInChildren<Renderer>().bounds.center));
         }
 
-        /// <summary>Places the elements between the vehicle's start and the pit stop, and prints their animations.</summary>
+        /// <summary>Places the elements along the road before and after the pit stop, and prints their reactions.</summary>
         public static void Place(Transform root)
         {
             Transform roadside = Art.Child(root, "Roadside").transform;
@@ -42,6 +43,11 @@ namespace RoadTrip.Example
             };
             RoadsidePrefabs.RumbleStrip(roadside, OnRoad(23f, 0.02f));
             roadside.Find("Cupcake").gameObject.AddComponent<TriggerContact>();
+            // After the pit stop, on the way to the destination; the pond's surface stands half a unit below
+            // its rim, so it is set half a unit up for the wheels to go through it.
+            StuntRamp ramp = RoadsidePrefabs.StuntRamp(roadside, OnRoad(38f));
+            RoadsidePrefabs.Airbag(roadside, OnRoad(44f));
+            RoadsidePrefabs.Pond(roadside, OnRoad(50f, 0.5f)).gameObject.AddComponent<TriggerContact>();
             foreach (Component element in elements)
             {
                 MeshAnimatorMultiplexer animators = element.GetComponentInChildren<MeshAnimatorMultiplexer>();
@@ -51,6 +57,10 @@ namespace RoadTrip.Example
                 }
             }
             Watch.Add(roadside.gameObject, "rumble strip shakes the device", () => Handheld.VibrationCount > 0);
+            bool thrown = false;
+            Watch.Add(roadside.gameObject, "stunt ramp throws the vehicle up", () => thrown |= VehicleController.Current
+                && Mathf.Abs(VehicleController.Current.transform.position.x - ramp.transform.parent.position.x) < 3f
+                && VehicleController.Current.Rigidbody.velocity.y > 2f);
         }
     }
 }

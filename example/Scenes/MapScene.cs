@@ -1,7 +1,8 @@
-// The map scene as its scene file would make it: three destinations, each with every host and every
-// location as children, Jinja, the music, the scrolling map art and a camera.
+// The map scene as its scene file would make it: the title, three destinations, each with every host and
+// every location as children, Jinja, the music, the scrolling map art and a camera.
 using System;
 using System.Linq;
+using CalterelLocalization;
 using JalteTra;
 using MelvoRo;
 using PelneTra;
@@ -21,6 +22,14 @@ namespace RoadTrip.Example
             Prefabs.Camera(root.transform);
             Prefabs.Music(root.transform, "Map Music");
             Prefabs.Jinja(root.transform).transform.localPosition = new Vector3(-4f, -3f, 0f);
+
+            GameObject prefabs = Art.Child(root.transform, "Prefabs");
+            prefabs.SetActive(false);
+            var titles = new LocalizedPrefabReference();
+            Art.Set(titles, "m_Languages", new[] { "en", "fr" });
+            Art.Set(titles, "m_Prefabs", new[] { Art.Child(prefabs.transform, "Title en"), Art.Child(prefabs.transform, "Title fr") });
+            Transform title = Art.Child(root.transform, "Title").transform;
+            Art.Set(title.gameObject.AddComponent<TitleArtLocalizer>(), "m_LocalizedTitlePrefabs", titles);
 
             for (int i = 0; i < 3; i++)
             {
@@ -49,6 +58,7 @@ namespace RoadTrip.Example
             MeshAnimatorMultiplexer scrolling = Art.Animators(Art.Child(root.transform, "Scrolling"), 10, "ScrollLoop");
             scrolling.GetAnimator("ScrollLoop").gameObject.AddComponent<ScrollController>();
 
+            Watch.Add(root, "title shown", () => title.childCount > 0 ? title.GetChild(0).name : "none");
             Watch.Add(root, "map", () => controller.State);
             Watch.Add(root, "jinja", () => controller.Jinja.State);
             root.SetActive(true);

@@ -295,7 +295,7 @@ namespace UnityEngine
         /// <summary>Cycles per second of the spring's swing.</summary>
         public float frequency { get { return m_Frequency; } set { m_Frequency = value; } }
 
-        /// <summary>Pulls the bodies at their anchors along the line between them toward the spring's length.</summary>
+        /// <summary>Pulls the bodies at their anchors along the line between them toward the spring's length, damping their relative motion.</summary>
         internal void Pull()
         {
             Rigidbody2D body = GetComponent<Rigidbody2D>();
@@ -304,16 +304,14 @@ namespace UnityEngine
             Vector2 b = other != null ? (Vector2)other.transform.TransformPoint(connectedAnchor) : connectedAnchor;
             Vector2 axis = b - a;
             float length = axis.magnitude;
-            if (length < 1e-6f) return;
-            axis /= length;
+            if (length > 1e-6f) axis /= length;
             float inverseMass = InverseMass(body) + InverseMass(other);
             if (inverseMass <= 0f) return;
             float mass = 1f / inverseMass;
             float omega = 2f * Mathf.PI * m_Frequency;
-            float speed = Vector2.Dot(PointVelocity(other, b) - PointVelocity(body, a), axis);
-            float pull = mass * omega * omega * (length - m_Distance) + 2f * mass * m_DampingRatio * omega * speed;
-            if (body != null) body.AddForceAtPosition(axis * pull, a);
-            if (other != null) other.AddForceAtPosition(-axis * pull, b);
+            Vector2 pull = axis * (mass * omega * omega * (length - m_Distance)) + (PointVelocity(other, b) - PointVelocity(body, a)) * (2f * mass * m_DampingRatio * omega);
+            if (body != null) body.AddForceAtPosition(pull, a);
+            if (other != null) other.AddForceAtPosition(-pull, b);
         }
 
         private static Vector2 PointVelocity(Rigidbody2D body, Vector2 point)

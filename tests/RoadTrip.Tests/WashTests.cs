@@ -95,6 +95,10 @@ namespace RoadTrip.Tests
             Lift();
             EngineLoop.Run(3f);
             Assert.True((Body.position - Rest).magnitude < 0.01f);
+
+            WashScene.Drag(0.5f, grab, grab + new Vector2(-2f, -2f));
+            EngineLoop.Run(3f);
+            Assert.True((Body.position - Rest).magnitude < 0.01f);
         }
 
         [Fact]
