@@ -118,6 +118,21 @@ namespace RoadTrip.Tests
         }
 
         [Fact]
+        public void AHostThatBowsGoesBackToIdlingOnceTheBowEnds_AndCanGreetAgain()
+        {
+            Build(CharacterType.Cat, LocationType.Japan);
+            EngineLoop.Run(3f);
+            ArrivalCharacter host = Host;
+
+            host.Greet();
+            Assert.Equal("Bow", host.AnimationMux.Animator.name);
+            Assert.True(EngineLoop.RunUntil(() => host.AnimationMux.Animator.name == "Idle", 1f));
+            Assert.True(host.AnimationMux.Animator.IsPlaying);
+            host.Greet();
+            Assert.Equal("Bow", host.AnimationMux.Animator.name);
+        }
+
+        [Fact]
         public void AVehicleInTheDestinationInItsFirstSecondIsLetBeUntilItHasLeftAndComeBack()
         {
             Build(CharacterType.Bird, LocationType.France);

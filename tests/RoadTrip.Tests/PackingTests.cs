@@ -89,6 +89,21 @@ namespace RoadTrip.Tests
         }
 
         [Fact]
+        public void ClothingHungBetweenTwoNeighbouringPointsOfTheLineLeavesTheLineBehindWhenPulledOff()
+        {
+            Clothing first = Line.ActiveClothing[1];
+            PackingScene.Drag(first.Position, first.Position + new Vector3(-0.5f, -2f, 0f));
+            // The next clothing of the middle slot hangs between the line's points at 0 and 1.2 from the line's middle.
+            Line.transform.Cast<Transform>().Where(child => child.name == "Slot").ElementAt(1).position += Vector3.right * 1.1f;
+            Assert.True(EngineLoop.RunUntil(() => Line.ActiveClothing[1] != null, 3f));
+
+            Clothing clothing = Line.ActiveClothing[1];
+            PackingScene.Drag(clothing.Position, clothing.Position + new Vector3(-0.5f, -2f, 0f));
+            Assert.False(clothing.IsAttached);
+            Assert.DoesNotContain(Line.GetComponentsInChildren<DistanceJoint2D>(), joint => joint.connectedBody == clothing.Rigidbody);
+        }
+
+        [Fact]
         public void AnAccessoryIsOfferedAfterTheLastIsPacked_NeverTheSameTypeTwiceInARow()
         {
             var types = new List<PackableObject.PackableObjectType>();

@@ -149,6 +149,10 @@ namespace RoadTrip.Destination
                             SetState(State.Idle);
                         }
                     }
+                    else if(CurrentAnimator.IsComplete)
+                    {
+                        SetState(State.Idle);
+                    }
                     break;
                 }
             }

@@ -101,6 +101,11 @@ namespace RoadTrip.Destination
 		{
 			if (Application.isPlaying && TouchDispatcher.Instance)
 				TouchDispatcher.Instance.Add(this, 99, true);
+
+			SceneController l_sceneController = transform.root.GetComponent<SceneController> ();
+			if (l_sceneController) {
+				l_sceneController.SceneWillTransitionOut += OnSceneWillTransitionOut;
+			}
 			
 			SetState(State.Waiting);
 		}
@@ -153,6 +158,7 @@ namespace RoadTrip.Destination
 			SceneController l_sceneController = transform.root.GetComponent<SceneController>();
 			if(l_sceneController)
 			{
+				l_sceneController.SceneWillTransitionOut -= OnSceneWillTransitionOut;
 				l_sceneController.SceneWillTransitionOut += OnSceneWillTransitionOut;
 			}
 			else

@@ -198,6 +198,14 @@ namespace RoadTrip.Garage
 			m_Center = transform.position.x;
 		}
 
+		private void OnEnable()
+		{
+			if (m_TouchEnabled && TouchDispatcher.Instance)
+			{
+				TouchDispatcher.Instance.Add(this, TouchPriority, true);
+			}
+		}
+
 		private void OnDisable()
 		{
 			if (TouchDispatcher.Instance)

@@ -496,7 +496,7 @@ namespace RoadTrip.Packing
 
 
             detachJoint.connectedBody = null;
-            Joints[joingIndex].connectedBody = Joints[joingIndex - 1].GetComponent<Rigidbody2D>();
+            Joints[joingIndex].connectedBody = (Joints[joingIndex - 1] == detachJoint ? preClothingJoint : Joints[joingIndex - 1]).GetComponent<Rigidbody2D>();
             Joints[joingIndex].connectedAnchor = Vector2.zero;
             Joints[joingIndex].distance = Joints[0].distance;
             detachJoint.enabled = false;

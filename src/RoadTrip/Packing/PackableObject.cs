@@ -657,7 +657,7 @@ namespace RoadTrip.Packing
 			float height = clearance - Mathf.Min(-distY, 0f);
 			float gravity = Mathf.Abs(Physics2D.gravity.y * Rigidbody.gravityScale);
 			float velocityY = Mathf.Sqrt(2f * gravity * height);
-			float time = velocityY / gravity + Mathf.Sqrt(2f * (clearance + Mathf.Abs(distY)) / gravity);
+			float time = velocityY / gravity + Mathf.Sqrt(2f * (height - distY) / gravity);
 			float velocityX = distX / time;
 			return new Vector2(velocityX, velocityY);
 		}
