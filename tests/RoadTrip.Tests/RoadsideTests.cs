@@ -468,5 +468,19 @@ namespace RoadTrip.Tests
             Assert.Equal(-2f, body.velocity.y);
         }
         #endregion
+
+        [Fact]
+        public void APondWithNoSplashPrefabsSoundsItsSplashAsABodyLeapsOut()
+        {
+            VehicleController vehicle = VehicleTests.Scene(new Vector2(3f, -2f), new Vector2(-20f, 0f), new Vector2(0f, 0f), new Vector2(3f, -2f), new Vector2(6f, 0f), new Vector2(20f, 0f));
+            Water water = RoadsidePrefabs.Pond(vehicle.Scene.transform, new Vector2(3f, 0f));
+            Art.Set(water, "m_splashPrefabs", new GameObject[0]);
+            EngineLoop.Run(0.5f);
+
+            Wade(water, Body(vehicle), new Vector2(0f, 5f));
+            EngineLoop.Run(0.5f);
+            Assert.Equal(new[] { "Splash" }, m_Sounds);
+            Assert.Empty(EngineLoop.Exceptions);
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace RoadTrip.Terrain
         public virtual object Current {
             get {
                 float index = Index;
-                float count = Count-1;
+                float count = Mathf.Max(1, Count-1);
                 float t = Mathf.Lerp(Range[0], Range[1], Mathf.Clamp01(index / count));
                 return Tile.PointAt(t);
             }

@@ -347,7 +347,7 @@ namespace RoadTrip.Terrain
 							{
 								Vector2 curveNormAt = tileCurve.NormalAt(spawnPointX);
 								float rotZ = Mathf.Atan2(curveNormAt.y, curveNormAt.x) * Mathf.Rad2Deg - 90.0f;
-								spawnedObjTrans.Rotate(0, 0, rotZ);
+								spawnedObjTrans.localRotation = Quaternion.Euler(0, 0, rotZ) * spawnedObjTrans.localRotation;
 							}
 
 							if (contentToSpawn.AllowScaling)

@@ -12,7 +12,7 @@ namespace RoadTrip.Terrain
         private List<TripDistanceSpawnConfig> m_spawnConfigs = new List<TripDistanceSpawnConfig>();
 
         /// <summary>
-        /// The landmarks that stand from minDist, included, to maxDist, excluded, along a trip of the given distance.
+        /// The landmarks that stand from minDist, included, to maxDist, excluded unless it is the trip's end, along a trip of the given distance.
         /// </summary>
         public List<TripDistanceSpawnConfig> GetTripDistanceToSpawn(float minDist, float maxDist, float tripDistance)
         {
@@ -22,7 +22,7 @@ namespace RoadTrip.Terrain
             {
                 float distance = spawnConfig.DistancePercentage * tripDistance;
 
-                if (distance >= minDist && distance < maxDist)
+                if (distance >= minDist && (distance < maxDist || distance == tripDistance && maxDist >= tripDistance))
                 {
                     configs.Add(spawnConfig);
                 }

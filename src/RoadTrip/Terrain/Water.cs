@@ -612,6 +612,7 @@ namespace RoadTrip.Terrain
                 Debug.DrawRay(rb.position + offset, angvelocity * Vector3.up, Color.white);
                 AddImpact(rb.position - offset, 0.0f, -angvelocity);
                 Debug.DrawRay(rb.position - offset, -angvelocity * Vector3.up, Color.yellow);
+                LastCollisionTime = Time.fixedTime;
             }
             else
             if (rb.velocity.magnitude > 0.5f)
@@ -784,7 +785,7 @@ namespace RoadTrip.Terrain
             }
 
             SplashAccumulator += UnityEngine.Random.Range(1, 10);
-            if (SplashAccumulator > 25)
+            if (SplashAccumulator > 25 && SplashPool != null)
             {
                 SplashAccumulator = 0;
                 var worldPosition = Transform.TransformPoint(new Vector3(meshX, meshY, 0.0f));

@@ -9,7 +9,7 @@ namespace RoadTrip.PitStop.Wash {
         public Vector2[] Points {
             get {
                 List<Vector2> points = new List<Vector2>();
-                for (int i = 0; i < Curves.Count; ++i) {
+                for (int i = 0; Curves != null && i < Curves.Count; ++i) {
                     points.AddRange(Curves[i].Points);
 
                     // Remove last point for middle curves (to avoid duplicates)

@@ -296,6 +296,7 @@ namespace RoadTrip.PitStop.Wash
                 transform.parent = parent;
                 if (path.Count == 0)
                 {
+                    Destroy(dirtGo);
                     break; // We ran out of road...
                 }
                 int pathIndex = Random.Range(0, path.Count);
