@@ -89,6 +89,17 @@ namespace RoadTrip.Tests
         }
 
         [Fact]
+        public void AVehicleSwappedOutBeforeBoardingTakesNoOneAboardAndItsMotorStaysOff()
+        {
+            VehicleController car = Vehicle;
+            Core.StoryManager.Instance.Vehicle = VehicleType.Truck;
+            GetIn();
+            Assert.Equal(VehicleType.Truck, Driver.Vehicle.Type);
+            Assert.Null(car.Driver);
+            Assert.False(car.Motor.enabled);
+        }
+
+        [Fact]
         public void SeatedJinjaLeansAndGoesFastWithTheGasHaltsWithTheBrakeAndJumpsWhenTheWheelsLeaveTheRoad()
         {
             GetIn();

@@ -135,6 +135,52 @@ namespace RoadTrip.Tests
         }
 
         [Fact]
+        public void AParkedVehicleWithoutADragStillSetsItsEngineSounds()
+        {
+            VehicleController vehicle = VehiclePrefab.Build(new GameObject("Vehicles").transform, VehicleType.Car);
+            vehicle.enabled = false;
+            Object.Destroy(vehicle.RigidbodyDrag);
+            EngineLoop.Run(1.5f);
+            Assert.True(vehicle.Audio.transform.Find("EngineIdle").GetComponent<AudioSource>().volume > 0.5f);
+        }
+
+        [Fact]
+        public void TheMusicFadesOutAtAPitStopAndPlaysAgainWhenTheDriveGoesOn()
+        {
+            VehicleController vehicle = Scene(new Vector2(0f, 0.5f));
+            GetIn(vehicle);
+            EngineLoop.Run(2f);
+            Assert.True(vehicle.Music.IsPlaying);
+
+            vehicle.Scene.State = DrivingState.StoppingAtPitstop;
+            EngineLoop.Run(1.5f);
+            Assert.False(vehicle.Music.IsPlaying);
+            vehicle.Scene.State = DrivingState.Driving;
+            EngineLoop.Run(2f);
+            Assert.True(vehicle.Music.IsPlaying);
+            Assert.Equal(2, m_Sounds.FindAll(name => name == "Car Music").Count);
+        }
+
+        [Fact]
+        public void ADragCutShortBySwitchingTheMotorOffLetsTheMotorTakeTouchesOnceItIsBackOn()
+        {
+            VehicleController vehicle = Scene(new Vector2(0f, 0.5f));
+            GetIn(vehicle);
+            EngineLoop.Run(1.5f);
+            Touch(0.5f, UnityEngine.TouchPhase.Began);
+            EngineLoop.SetTouch(1, Camera.main.WorldToScreenPoint(vehicle.Body.transform.position), UnityEngine.TouchPhase.Moved);
+            EngineLoop.Step();
+            Assert.True(vehicle.Motor.IsDragging);
+
+            vehicle.Motor.enabled = false;
+            Touch(0.5f, UnityEngine.TouchPhase.Ended);
+            vehicle.Motor.enabled = true;
+            EngineLoop.Run(1.5f);
+            Touch(0.9f, UnityEngine.TouchPhase.Began);
+            Assert.Equal(VehicleMotorState.Gas, vehicle.Motor.State);
+        }
+
+        [Fact]
         public void ADroppedVehicleRestsOnTheRoadAtItsSlopeAndItsWheelsReportLandingAndLeaving()
         {
             VehicleController vehicle = Scene(new Vector2(0f, 1f), new Vector2(-20f, -2f), new Vector2(20f, 2f));

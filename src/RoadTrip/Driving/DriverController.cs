@@ -1597,7 +1597,7 @@ namespace RoadTrip.Driving
 
 			// Calculate y time
 			var ty1 = vy / g;
-			var ty2 = Mathf.Sqrt(2.0f*(clearance + Mathf.Abs(dy)) / g);
+			var ty2 = Mathf.Sqrt(2.0f*(ac - dy) / g);
 			var ty = ty1 + ty2;
 
 			// Calculate x velocity

@@ -546,7 +546,7 @@ namespace RoadTrip.Driving {
 			var h = clearance - Mathf.Min(-deltaY, 0);
 			var a = Mathf.Abs(Physics2D.gravity.y);
 			var vF = Mathf.Sqrt(2 * a * h);
-			var t = vF / a + Mathf.Sqrt(2 * (clearance + Mathf.Abs(deltaY)) / a);
+			var t = vF / a + Mathf.Sqrt(2 * (h - deltaY) / a);
 			var vX = deltaX / t;
 			var velocity = new Vector2(vX, vF);
 			return velocity;

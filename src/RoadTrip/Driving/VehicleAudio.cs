@@ -253,7 +253,7 @@ namespace RoadTrip.Driving
 			float maxFx = 1.0f;
 			float fxRange = maxFx - minFx;
 			float speedFxMultiplier = minFx + (1.0f - Mathf.Clamp(vehicleBody.velocity.magnitude, 0.0f, 1.0f)) * fxRange;
-			float drivableAreaMultiplier = this.Vehicle.GetDrivableAreaMultiplier(drag.IsDragging ? motor.GetInput(drag.Touch) : motor.Input);
+			float drivableAreaMultiplier = this.Vehicle.GetDrivableAreaMultiplier(drag && drag.IsDragging ? motor.GetInput(drag.Touch) : motor.Input);
 			float gasFxMultiplier;
 			switch (motor.State) {
 				case VehicleMotorState.Neutral:
@@ -283,22 +283,24 @@ namespace RoadTrip.Driving
 				return;
 			}
 
-			float motorInput = drag.IsDragging ? motor.GetInput(drag.Touch) : motor.Input;
+			float motorInput = drag && drag.IsDragging ? motor.GetInput(drag.Touch) : motor.Input;
 			float motorInputPos = Mathf.Abs(motorInput);
 			float drivableAreaMultiplier = Mathf.Abs(motorInput) * this.Vehicle.GetDrivableAreaMultiplier(motorInput);
-			bool isRevving = (motor.State == VehicleMotorState.Gas || (drag.IsDragging && this.Vehicle.AnyWheelIsCollidingWithRoad));
+			bool isRevving = (motor.State == VehicleMotorState.Gas || (drag && drag.IsDragging && this.Vehicle.AnyWheelIsCollidingWithRoad));
 			float minFx = 0.8f;
 			float maxFx = 1.2f;
 			float fxRange = maxFx - minFx;
 			float speedFxMultiplier = Mathf.Clamp(vehicleBody.velocity.magnitude, 0.0f, 1.0f);
 			for (int i = 0; i < sources.Length; i++) {
 				AudioSource source = sources[i];
+				float sourceInputPos = motorInputPos;
+				bool sourceIsRevving = isRevving;
 				if (this.RevTypeLookup.ContainsKey(source) && this.RevTypeLookup[source] == VehicleAudioRevType.Drag) {
-					motorInput = 1.0f;
-					isRevving = true;
+					sourceInputPos = 1.0f;
+					sourceIsRevving = true;
 				}
-				float fxMultiplier = (motorInputPos + speedFxMultiplier) * 0.5f;
-				float pitch = isRevving ? minFx + fxMultiplier * fxRange : minFx;
+				float fxMultiplier = (sourceInputPos + speedFxMultiplier) * 0.5f;
+				float pitch = sourceIsRevving ? minFx + fxMultiplier * fxRange : minFx;
 				float response = source.pitch > pitch ? 0.05f : 0.1f;
 				response = animated ? response : 1.0f;
 				source.pitch = Mathf.Lerp(source.pitch, pitch, response);

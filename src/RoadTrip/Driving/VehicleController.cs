@@ -282,6 +282,13 @@ namespace RoadTrip.Driving {
 		}
 
 		void OnDisable() {
+			DrivingController scene = this.Scene;
+			if (scene) {
+				scene.Driver.OnConnectedToVehicle -= this.OnDriverConnected;
+				scene.Driver.OnDisconnectedFromVehicle -= this.OnDriverDisconnected;
+				scene.Suitcase.OnConnectedToVehicle -= this.OnSuitcaseConnected;
+				scene.Suitcase.OnDisconnectedFromVehicle -= this.OnSuitcaseDisconnected;
+			}
 			if (VehicleController.Current == this) {
 				VehicleController.Current = null;
 			}

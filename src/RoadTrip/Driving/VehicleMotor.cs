@@ -137,6 +137,7 @@ namespace RoadTrip.Driving {
 			this.State = VehicleMotorState.Off;
 			this.StopAllCoroutines();
 			this.Touches.Clear();
+			this.IsDragging = false;
 		}
 
 		void OnEnable() {

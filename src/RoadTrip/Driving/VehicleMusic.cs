@@ -65,6 +65,7 @@ namespace RoadTrip.Driving {
 			if (!!AudioPlayer) {
 				AudioPlayer.FadeVolume(AudioPlayer.Volume, 0f, fadeDuration, delegate (AudioPlayer player) {
 					player.Stop();
+					AudioPlayer = null;
 				});
 			}
 		}

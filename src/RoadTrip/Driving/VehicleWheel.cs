@@ -259,7 +259,7 @@ namespace RoadTrip.Driving {
 			} else {
 				this.m_RimSpeed = Mathf.MoveTowards(this.m_RimSpeed, target, rate * Time.fixedDeltaTime);
 			}
-			this.SlipRatioDecel = this.CanDecelerate && this.ShouldDecelerate ? (this.m_RimSpeed - speed) / Mathf.Abs(speed) : 0f;
+			this.SlipRatioDecel = this.CanDecelerate && this.ShouldDecelerate ? (this.m_RimSpeed - speed) / speed : 0f;
 			this.Rigidbody.angularVelocity = -this.m_RimSpeed / this.Collider.radius * Mathf.Rad2Deg;
 		}
 

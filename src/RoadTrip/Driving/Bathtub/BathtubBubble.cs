@@ -166,7 +166,8 @@ namespace RoadTrip.Driving.Bathtub
 
         private void CheckExpired()
         {
-            if (this.Renderer.isVisible)
+            // On its first frame the bubble has not been drawn yet, so it cannot have been seen.
+            if (this.FrameCount == 1 || this.Renderer.isVisible)
             {
                 if (this.FrameCount < this.Lifetime)
                 {

@@ -106,7 +106,7 @@ namespace RoadTrip.Driving.IceCreamTruck {
       var spawnThreshold = Vehicle.RigidbodyDrag.IsDragging ? m_SpawnThresholdDrag : m_SpawnThreshold;
       if(acceleration > spawnThreshold) {
         IceCreamSpawnForce = Acceleration;
-        IceCreamToSpawn = Mathf.Max(IceCreamToSpawn, Random.Range(m_MinSpawnCount, m_MaxSpawnCount));
+        IceCreamToSpawn = Mathf.Max(IceCreamToSpawn, Random.Range(m_MinSpawnCount, m_MaxSpawnCount + 1));
       }
       if(IceCreamToSpawn > 0 && --FramesBeforeSpawn < 1) {
         SpawnIceCream();

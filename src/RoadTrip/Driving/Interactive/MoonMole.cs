@@ -155,7 +155,7 @@ namespace RoadTrip.Driving.Interactive
 						}
 					}
 
- 					if (VehicleController.Current && (VehicleController.Current.Body.VehicleTransform.position -  Transform.position).sqrMagnitude > 2*2)
+ 					if (VehicleController.Current && ((Vector2)(VehicleController.Current.Body.VehicleTransform.position -  Transform.position)).sqrMagnitude > Mathf.Max(2*2, ReactionDistance*ReactionDistance))
 					{
 						wasHit = false;
 					}

@@ -233,7 +233,9 @@ namespace RoadTrip.Driving.Interactive
 					CurrentAnimator.Play();
 					
 					// Observe so we can apply a velocity at certain time...
-					MeshAnimatorObserver observer = CurrentAnimator.gameObject.AddComponent<MeshAnimatorObserver>();
+					MeshAnimatorObserver observer = CurrentAnimator.GetComponent<MeshAnimatorObserver>();
+					observer = observer ? observer : CurrentAnimator.gameObject.AddComponent<MeshAnimatorObserver>();
+					observer.JumpDelegate -= OnMeshAnimatorJump;
 					observer.JumpDelegate += OnMeshAnimatorJump;
 
 					// Setup Feathers
