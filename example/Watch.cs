@@ -13,7 +13,8 @@ namespace RoadTrip.Example
         /// <summary>Watches a value from the object's frames on, printing it under the label when it changes.</summary>
         public static void Add(GameObject go, string label, Func<object> value)
         {
-            Watch watch = go.GetComponent<Watch>() ?? go.AddComponent<Watch>();
+            Watch watch = go.GetComponent<Watch>();
+            if (!watch) watch = go.AddComponent<Watch>();
             watch.m_Values.Add(Tuple.Create(label, value));
         }
 

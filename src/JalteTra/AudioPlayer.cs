@@ -16,7 +16,11 @@ namespace JalteTra
             {
                 if (!m_Source)
                 {
-                    m_Source = GetComponent<AudioSource>() ?? gameObject.AddComponent<AudioSource>();
+                    m_Source = GetComponent<AudioSource>();
+                    if (!m_Source)
+                    {
+                        m_Source = gameObject.AddComponent<AudioSource>();
+                    }
                 }
                 return m_Source;
             }
@@ -111,13 +115,19 @@ namespace JalteTra
         #region Coroutines
         /// <summary>
         /// Ramps a source's volume over the given seconds, then calls back; the AudioSet fades its own sources with it.
+        /// The ramp ends without calling back once the source plays another clip, as a pooled player taken for another sound does.
         /// </summary>
         internal static IEnumerator RunFadeVolume(AudioSource source, float from, float to, float duration, Action onComplete)
         {
+            AudioClip clip = source.clip;
             for (float t = 0f; t < duration; t += Time.deltaTime)
             {
                 source.volume = Mathf.Lerp(from, to, t / duration);
                 yield return null;
+                if (source.clip != clip)
+                {
+                    yield break;
+                }
             }
             source.volume = to;
             onComplete();

@@ -113,7 +113,7 @@ namespace PelneTra
         {
             foreach (Observer observer in m_Claims[touch].ToArray())
             {
-                if (!m_Claims[touch].Contains(observer))
+                if (!m_Claims.TryGetValue(touch, out List<Observer> claims) || !claims.Contains(observer))
                 {
                     continue;
                 }

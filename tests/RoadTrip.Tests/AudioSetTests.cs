@@ -65,6 +65,7 @@ namespace RoadTrip.Tests
             AudioSet sponge = MakeSponge();
 
             sponge.Play("Pop");
+            sponge.FadeOut("Pop", 2f);
             sponge.Play("Spray Loop");
             Assert.Equal(new[] { "Pop", "Spray" }, m_Started.ConvertAll(source => source.clip.name));
             Assert.All(m_Started, source => Assert.True(source.GetComponent<AudioPlayer>()));
@@ -72,10 +73,13 @@ namespace RoadTrip.Tests
             Assert.False(sponge.IsPlaying("Pop"));
             Assert.True(sponge.IsPlaying("Spray Loop"));
 
-            // Pop's finished player goes back to the pool and now sounds for someone else.
-            AudioManager.Instance.Play(Clip("Horn", 1f));
+            // Pop's finished player goes back to the pool and now sounds for someone else, which Pop's fade leaves alone.
+            AudioManager.Instance.Play(Clip("Horn", 3f));
             Assert.Same(m_Started[0], m_Started[2]);
             Assert.False(sponge.IsPlaying("Pop"));
+            EngineLoop.Run(1.5f);
+            Assert.True(m_Started[2].isPlaying);
+            Assert.Equal(1f, m_Started[2].volume);
         }
 
         [Fact]

@@ -39,7 +39,8 @@ namespace RoadTrip.Garage
 		{
 			get
 			{
-				m_Bounce = m_Bounce ?? GetComponent<BounceScaleBehaviour>() ?? gameObject.AddComponent<BounceScaleBehaviour>();
+				if (!m_Bounce) m_Bounce = GetComponent<BounceScaleBehaviour>();
+				if (!m_Bounce) m_Bounce = gameObject.AddComponent<BounceScaleBehaviour>();
 				return m_Bounce;
 			}
 		}
@@ -50,7 +51,8 @@ namespace RoadTrip.Garage
 		{
 			get
 			{
-				m_TouchArea = m_TouchArea ?? GetComponent<TouchArea>() ?? gameObject.AddComponent<TouchArea>();
+				if (!m_TouchArea) m_TouchArea = GetComponent<TouchArea>();
+				if (!m_TouchArea) m_TouchArea = gameObject.AddComponent<TouchArea>();
 				return m_TouchArea;
 			}
 		}
@@ -59,7 +61,8 @@ namespace RoadTrip.Garage
 		{
 			get
 			{
-				m_TouchAreaObserver = m_TouchAreaObserver ?? GetComponent<TouchAreaObserver>() ?? gameObject.AddComponent<TouchAreaObserver>();
+				if (!m_TouchAreaObserver) m_TouchAreaObserver = GetComponent<TouchAreaObserver>();
+				if (!m_TouchAreaObserver) m_TouchAreaObserver = gameObject.AddComponent<TouchAreaObserver>();
 				return m_TouchAreaObserver;
 			}
 		}
