@@ -125,7 +125,7 @@ namespace RoadTrip.Driving.Interactive
           }
 
           //reset spooky cloud
-          if (VehicleController.Current && ((Vector2)VehicleController.Current.Body.VehicleTransform.position - (Vector2)Transform.position).sqrMagnitude > 4.0f)
+          if (VehicleController.Current && ((Vector2)VehicleController.Current.Body.VehicleTransform.position - (Vector2)Transform.position).sqrMagnitude > Mathf.Max(4.0f, ReactionDistance * ReactionDistance))
           {
             wasHit = false;
           }
