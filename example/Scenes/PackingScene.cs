@@ -12,8 +12,6 @@ namespace RoadTrip.Example
 {
     public static class PackingScene
     {
-        /// <summary>Where packing goes on to: the driving scene.</summary>
-
         public static void Build()
         {
             // The prefabs the scene spawns from, kept out of the scene as prefab files are.
