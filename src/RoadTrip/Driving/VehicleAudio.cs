@@ -371,8 +371,8 @@ namespace RoadTrip.Driving
 
 		private float CalculateGain(string name)
 		{
-			Transform source = this.transform.Find(name);
-			VehicleAudioClipSet set = source ? source.GetComponent<VehicleAudioClipSet>() : null;
+			Transform child = this.transform.Find(name);
+			VehicleAudioClipSet set = child ? child.GetComponent<VehicleAudioClipSet>() : null;
 			if (set) {
 				return this.Gain * set.Gain;
 			}
@@ -406,8 +406,7 @@ namespace RoadTrip.Driving
 		{
 			float engineRevFxMultiplier = this.GetFxMultiplier("EngineRev", 0.0f, 0.5f);
 			float engineStartFxMultiplier = this.GetFxMultiplier("EngineStart", 0.3f, 0.3f + 0.4f);
-			float minFxMultiplier = Mathf.Min(engineRevFxMultiplier, engineStartFxMultiplier);
-			return minFxMultiplier;
+			return Mathf.Min(engineRevFxMultiplier, engineStartFxMultiplier);
 		}
 
 		private float GetTimeSinceLastPlayed(string name)

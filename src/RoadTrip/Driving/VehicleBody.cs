@@ -169,11 +169,11 @@ namespace RoadTrip.Driving
 
 		private bool IsTap(Touch touch)
 		{
-			Vector3 newPositionCm = this.ScreenToWorldPoint(touch.Position + Vector2.right * touch.DistanceMovedInPixels);
-			Vector3 oldPositionCm = this.ScreenToWorldPoint(touch.PreviousPosition);
-			Vector3 positionCm = this.ScreenToWorldPoint(touch.Position);
-			float distanceMoved = (positionCm - oldPositionCm).magnitude;
-			float distanceMovedSinceStart = (positionCm - newPositionCm).magnitude;
+			Vector3 rightPosition = this.ScreenToWorldPoint(touch.Position + Vector2.right * touch.DistanceMovedInPixels);
+			Vector3 previousPosition = this.ScreenToWorldPoint(touch.PreviousPosition);
+			Vector3 currentPosition = this.ScreenToWorldPoint(touch.Position);
+			float distanceMoved = (currentPosition - previousPosition).magnitude;
+			float distanceMovedSinceStart = (currentPosition - rightPosition).magnitude;
 			return distanceMoved < 0.1f && distanceMovedSinceStart < 0.3f;
 		}
 

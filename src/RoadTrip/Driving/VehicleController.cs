@@ -133,11 +133,11 @@ namespace RoadTrip.Driving {
 
 		public float MaxWheelSpeed {
 			get {
-				float maxMax = float.NegativeInfinity;
+				float maxSpeed = float.NegativeInfinity;
 				foreach (VehicleWheel wheel in this.Wheels) {
-					maxMax = Mathf.Max(maxMax, wheel.MotorSpeedMax);
+					maxSpeed = Mathf.Max(maxSpeed, wheel.MotorSpeedMax);
 				}
-				return maxMax;
+				return maxSpeed;
 			}
 		}
 
@@ -501,13 +501,13 @@ namespace RoadTrip.Driving {
 
 		void HillBoost() {
 			float input = this.Motor.Input;
-			Vector2 vector = this.Body.RoadVector;
-			float angle = Vector2.Angle(Vector2.right, vector);
+			Vector2 roadVector = this.Body.RoadVector;
+			float angle = Vector2.Angle(Vector2.right, roadVector);
 			float minAngle = 10f;
 			float maxAngle = 45f;
 			float percent = Mathf.Clamp((angle - minAngle) / (maxAngle - minAngle), 0f, 1f);
 			float strength = 10f;
-			Vector2 force = vector * strength * percent * input;
+			Vector2 force = roadVector * strength * percent * input;
 			if (force.y > 0f && this.AnyWheelIsCollidingWithRoad && !this.RigidbodyDrag.IsDragging) {
 				this.Rigidbody.AddForce(force, ForceMode2D.Impulse);
 			}
@@ -536,8 +536,7 @@ namespace RoadTrip.Driving {
 		}
 
 		public void SetPosition(Vector2 position) {
-			Vector3 position3 = new Vector3(position.x, position.y, transform.position.z);
-			transform.position = position3;
+			transform.position = new Vector3(position.x, position.y, transform.position.z);
 			transform.right = Body.RoadVector;
 				
 			// This is here in the rare case the vehicle is colliding with the road when it respawns.

@@ -178,9 +178,9 @@ namespace RoadTrip.Driving {
 
 		bool OnTouch(Touch touch, TouchPhase phase) {
 			float newInput = this.GetInput(touch);
-			float oldInput = this.Vehicle.Rigidbody.velocity.x;
+			float vehicleVelocity = this.Vehicle.Rigidbody.velocity.x;
 			int newDirection = this.GetDirection(newInput);
-			int oldDirection = this.GetDirection(oldInput);
+			int vehicleDirection = this.GetDirection(vehicleVelocity);
 
 			if(phase == TouchPhase.Began) {
 
@@ -190,9 +190,9 @@ namespace RoadTrip.Driving {
 				VehicleMotorState state = VehicleMotorState.Neutral;
 				if(newDirection == 0) {
 					state = VehicleMotorState.Neutral;
-				} else if(newDirection == oldDirection || Mathf.Abs(oldInput) < stopThreshold) {
+				} else if(newDirection == vehicleDirection || Mathf.Abs(vehicleVelocity) < stopThreshold) {
 					state = VehicleMotorState.Gas;
-				} else if(newDirection != oldDirection) {
+				} else if(newDirection != vehicleDirection) {
 					state = VehicleMotorState.Brake;
 				}
 
