@@ -571,12 +571,12 @@ namespace RoadTrip.Driving
 				if (driverAnimator && !(isDriverMoving && isDriverMovingInSameDirectionAsCamera) && !cameraBounds.Intersects(driverBounds))
 				{
 					// Driver is not on camera so we warp them onto the camera at the nearest location.
-					var nearestCamPos = GetNearestOffCameraPosition(cameraBounds, driverBounds, driverTransform.position - driverBounds.center);
-					var nearestSceenPos = GetNearestOnCameraPosition(cameraBounds, driverBounds, driverTransform.position - driverBounds.center);
+					var offCameraPosition = GetNearestOffCameraPosition(cameraBounds, driverBounds, driverTransform.position - driverBounds.center);
+					var onCameraPosition = GetNearestOnCameraPosition(cameraBounds, driverBounds, driverTransform.position - driverBounds.center);
 
 					// End driver movement in other axis
 					var position = driverTransform.position;
-					position.x = nearestCamPos.x;
+					position.x = offCameraPosition.x;
 
 					var velocity = Rigidbody.velocity;
 					velocity.x = 0.0f;
@@ -584,14 +584,14 @@ namespace RoadTrip.Driving
 					driverTransform.position = position;
 
 					// If we're high up on the screen we'll throw otherwise we'll just warp.
-					if (Mathf.Abs(driverTransform.position.y - nearestCamPos.y) > 0.1f)
+					if (Mathf.Abs(driverTransform.position.y - offCameraPosition.y) > 0.1f)
 					{
 						return;
 					}
 
-					driverTransform.position = nearestCamPos;
+					driverTransform.position = offCameraPosition;
 
-					var throwVelocity = GetThrowVelocity(nearestCamPos, nearestSceenPos, 0.5f);
+					var throwVelocity = GetThrowVelocity(offCameraPosition, onCameraPosition, 0.5f);
 
 					Rigidbody.velocity = throwVelocity;
 
@@ -730,10 +730,10 @@ namespace RoadTrip.Driving
 			// Update driver position & rotation
 			if (Vehicle && Rigidbody.isKinematic)
 			{
-				var transform = Vehicle.DriverAnchor.GetComponent<Transform>();
+				var anchorTransform = Vehicle.DriverAnchor.GetComponent<Transform>();
 
-				Transform.position = transform.position;
-				Transform.rotation = transform.rotation;
+				Transform.position = anchorTransform.position;
+				Transform.rotation = anchorTransform.rotation;
 
 				Rotate(VehicleThetaCurrent);
 			}
@@ -817,11 +817,11 @@ namespace RoadTrip.Driving
 
 				if (State == DriverState.VehicleAccel)
 				{
-					var isWarpSpeedTimoutComplete = WarpSpeedTimeoutElapsed >= WarpSpeedTimeoutDuration;
+					var isWarpSpeedTimeoutComplete = WarpSpeedTimeoutElapsed >= WarpSpeedTimeoutDuration;
 					var isAverageVelocityEnoughToWarp = AverageVelocity.magnitude > warpSpeedEnterThreshold;
 					var isFastLooping = Mux.Animator == Mux.GetAnimator("VehicleFastLoop");
 
-					var shouldStartWarping = isWarpSpeedTimoutComplete && isAverageVelocityEnoughToWarp && isFastLooping;
+					var shouldStartWarping = isWarpSpeedTimeoutComplete && isAverageVelocityEnoughToWarp && isFastLooping;
 
 					if (shouldStartWarping)
 					{
@@ -1611,13 +1611,13 @@ namespace RoadTrip.Driving
 		/// </summary>
 		private bool IsTap(PelneTra.Touch touch)
 		{
-			var p0 = (Vector2)ScreenToWorldPoint(touch.Position + Vector2.right * touch.DistanceMovedInPixels);
-			var p1 = (Vector2)ScreenToWorldPoint(touch.PreviousPosition);
-			var p2 = (Vector2)ScreenToWorldPoint(touch.Position);
-			var dmoved = (p1 - p2).magnitude;
-			var dtouch = (p0 - p2).magnitude;
+			var rightPosition = (Vector2)ScreenToWorldPoint(touch.Position + Vector2.right * touch.DistanceMovedInPixels);
+			var previousPosition = (Vector2)ScreenToWorldPoint(touch.PreviousPosition);
+			var currentPosition = (Vector2)ScreenToWorldPoint(touch.Position);
+			var distanceToPrevious = (previousPosition - currentPosition).magnitude;
+			var distanceToRight = (rightPosition - currentPosition).magnitude;
 			
-			return dmoved < 0.1f && dtouch < 0.3f;
+			return distanceToPrevious < 0.1f && distanceToRight < 0.3f;
 		}
 
 		/// <summary>

@@ -548,8 +548,7 @@ namespace RoadTrip.Driving {
 			var vF = Mathf.Sqrt(2 * a * h);
 			var t = vF / a + Mathf.Sqrt(2 * (h - deltaY) / a);
 			var vX = deltaX / t;
-			var velocity = new Vector2(vX, vF);
-			return velocity;
+			return new Vector2(vX, vF);
 		}
 
 		private bool IsTap(Touch touch) {

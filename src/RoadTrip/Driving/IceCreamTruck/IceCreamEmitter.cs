@@ -94,10 +94,10 @@ namespace RoadTrip.Driving.IceCreamTruck {
     }
 
     void TrackMotion() {
-      var v = (Vector3) Body.velocity;
-      var a = v - Velocity;
-      Velocity = v;
-      Acceleration = a;
+      var velocity = (Vector3) Body.velocity;
+      var acceleration = velocity - Velocity;
+      Velocity = velocity;
+      Acceleration = acceleration;
     }
 
     void UpdateSpawnIceCream() {
@@ -132,10 +132,10 @@ namespace RoadTrip.Driving.IceCreamTruck {
     Vector2 SpawnedIceCreamVelocity() {
       var left = Transform.TransformDirection(Vector3.left);
       var up = Transform.TransformDirection(Vector3.up);
-      var x = (Vector2) Velocity;
-      x += (1.75f + 1.5f * Random.value) * (Vector2) left;
-      x += (2.5f + 1.5f * Random.value) * (Vector2) up;
-      return x;
+      var velocity = (Vector2) Velocity;
+      velocity += (1.75f + 1.5f * Random.value) * (Vector2) left;
+      velocity += (2.5f + 1.5f * Random.value) * (Vector2) up;
+      return velocity;
     }
 
     void OnIceCreamCollide(IceCream icecream) {

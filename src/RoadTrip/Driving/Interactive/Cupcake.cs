@@ -166,16 +166,16 @@ namespace RoadTrip.Driving.Interactive
 		{
 			if (VehicleController.Current && VehicleController.Current.Driver)
 			{
-				DriverController dc = VehicleController.Current.Driver;
-				dc.DoCupcake();
+				DriverController driver = VehicleController.Current.Driver;
+				driver.DoCupcake();
 
 				// Emit effects
 				if (Particles)
 				{
 					Transform t = Particles.transform;
 					Vector3 position = t.position;
-					position.x = dc.Transform.position.x;
-					position.y = dc.Transform.position.y;
+					position.x = driver.Transform.position.x;
+					position.y = driver.Transform.position.y;
 					t.position = position;
 
 					float vx = VehicleController.Current.Rigidbody.velocity.x;

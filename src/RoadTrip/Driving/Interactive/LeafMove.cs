@@ -120,7 +120,7 @@ namespace RoadTrip.Driving.Interactive
 			if (m_SwingCounter<m_SwingLength)
 			{
 			   m_SwingCounter++;
-			   float time = (float)m_SwingCounter/((float)m_SwingLength);
+			   float time = (float)m_SwingCounter/m_SwingLength;
 			   float ang = SagoEasing.Cubic.EaseInOut(m_StartAngle, m_EndAngle, time);
 			   transform.eulerAngles = new Vector3(0f, 0f, ang);
 			}

@@ -241,7 +241,7 @@ namespace RoadTrip.Driving.Interactive
 					// Setup Feathers
 					if (FeathersPrefab)
 					{
-						GameObject feathers = (GameObject)Instantiate(FeathersPrefab, base.transform.position, base.transform.rotation);
+						GameObject feathers = Instantiate(FeathersPrefab, base.transform.position, base.transform.rotation);
 						feathers.transform.parent = Transform.root;
 						FeathersAnimator = feathers.GetComponent<MeshAnimator>();
 					}
