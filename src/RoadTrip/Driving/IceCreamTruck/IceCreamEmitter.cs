@@ -164,8 +164,8 @@ namespace RoadTrip.Driving.IceCreamTruck {
 
     Vector3 DropletPositionNear(Vector3 position) {
       float proximity = 0.1f;
-      var heading = Random.value * proximity * (Quaternion.Euler(360.0f * Random.value * Vector3.forward) * Vector3.right);
-      return position + heading;
+      var offset = Random.value * proximity * (Quaternion.Euler(360.0f * Random.value * Vector3.forward) * Vector3.right);
+      return position + offset;
     }
 
     void OnDropletExpire(IceCreamDroplet droplet) {

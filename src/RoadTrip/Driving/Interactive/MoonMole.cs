@@ -101,8 +101,8 @@ namespace RoadTrip.Driving.Interactive
 						m_touchArea.UseUnboundTouches = false;
 						m_touchArea.Priority = 10;
 						
-						TouchAreaObserver obs = gameObject.AddComponent<TouchAreaObserver>();
-						obs.TouchDownDelegate = OnTouchDown;
+						TouchAreaObserver observer = gameObject.AddComponent<TouchAreaObserver>();
+						observer.TouchDownDelegate = OnTouchDown;
 					}
 				}
 				
