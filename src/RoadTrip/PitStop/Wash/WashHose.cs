@@ -263,18 +263,18 @@ namespace RoadTrip.PitStop.Wash {
       MovePoint(PathPoint.End, AttachEnd.position);
 
       // Mid - center between nozzle and end
-      var m1 = (AttachNozzle.position + AttachEnd.position) * 0.5f;
-      MovePoint(PathPoint.Mid, m1);
+      var mid = (AttachNozzle.position + AttachEnd.position) * 0.5f;
+      MovePoint(PathPoint.Mid, mid);
 
-      var dy = Mathf.Min(0.25f, 0.125f * lenPos, AttachEnd.position.y - m1.y);
-      var m2 = AttachEnd.position - new Vector3(0.0f, dy, 0.0f);
-      MovePoint(PathPoint.EndAngle, m2);
+      var dy = Mathf.Min(0.25f, 0.125f * lenPos, AttachEnd.position.y - mid.y);
+      var endAngle = AttachEnd.position - new Vector3(0.0f, dy, 0.0f);
+      MovePoint(PathPoint.EndAngle, endAngle);
 
       var dx = AttachEnd.position.x - AttachNozzle.position.x;
-      var m3 = AttachNozzle.position + 0.375f * lenPos * dirPos +
+      var midAngleLower = AttachNozzle.position + 0.375f * lenPos * dirPos +
           dx / lenPos * new Vector3(-dirPos.y, dirPos.x, 0.0f);
-      m3.y = Mathf.Min(m2.y, m3.y);
-      MovePoint(PathPoint.MidAngleLower, m3);
+      midAngleLower.y = Mathf.Min(endAngle.y, midAngleLower.y);
+      MovePoint(PathPoint.MidAngleLower, midAngleLower);
 
       var nozzleAngle = AttachNozzle.TransformPoint(
           new Vector3(0.0f, 0.125f * lenPos, 0.0f));
@@ -337,22 +337,22 @@ namespace RoadTrip.PitStop.Wash {
       foreach (var curve in HosePath.CurveCopy) {
         var enumerator = new BezierEnumerator(curve, CurveResolution);
         if (enumerator.MoveNext()) {
-          Vector3 point2, perp = Vector3.up, end = enumerator.Current;
+          Vector3 start, perp = Vector3.up, end = enumerator.Current;
           end.z = curveZ;
           while (enumerator.MoveNext()) {
-            point2 = end;
+            start = end;
             end = enumerator.Current;
             end.z = curveZ;
 
-            Vector3 relPos = end - point2;
+            Vector3 relPos = end - start;
             float len = relPos.magnitude;
             if (len > 0.0f) {
               Vector3 dir = relPos / len;
 
               // Add to perpendicular to vertices
               perp = new Vector3(-dir.y, dir.x, 0.0f);
-              vertices.Add(point2 + (0.5f * Thickness) * perp);
-              vertices.Add(point2 - (0.5f * Thickness) * perp);
+              vertices.Add(start + (0.5f * Thickness) * perp);
+              vertices.Add(start - (0.5f * Thickness) * perp);
 
               // Add to triangles
               if (vertices.Count > 2) {
@@ -402,22 +402,22 @@ namespace RoadTrip.PitStop.Wash {
       foreach (var curve in HosePath.CurveCopy) {
         var enumerator = new BezierEnumerator(curve, CurveResolution);
         if (enumerator.MoveNext()) {
-          Vector3 point2, perp = Vector3.up, end = enumerator.Current;
+          Vector3 start, perp = Vector3.up, end = enumerator.Current;
           end.z = curveZ;
           while (enumerator.MoveNext()) {
-            point2 = end;
+            start = end;
             end = enumerator.Current;
             end.z = curveZ;
 
-            Vector3 relPos = end - point2;
+            Vector3 relPos = end - start;
             float len = relPos.magnitude;
             if (len > 0.0f) {
               Vector3 dir = relPos / len;
 
               // Add to perpendicular to vertices
               perp = new Vector3(-dir.y, dir.x, 0.0f);
-              GL.Vertex(point2 + (0.5f * Thickness) * perp);
-              GL.Vertex(point2 - (0.5f * Thickness) * perp);
+              GL.Vertex(start + (0.5f * Thickness) * perp);
+              GL.Vertex(start - (0.5f * Thickness) * perp);
             }
           }
           // Add last vertex
