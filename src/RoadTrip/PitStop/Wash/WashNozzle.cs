@@ -407,9 +407,9 @@ namespace RoadTrip.PitStop.Wash
                     }
                     else
                     {
-                        Vector3 VELOCITY = TouchOffsetVelocity;
-                        TouchOffset = (Vector2)Vector3.SmoothDamp(TouchOffset, TouchOffsetTarget, ref VELOCITY, SMOOTH_TIME_NONDRAG);
-                        TouchOffsetVelocity = VELOCITY;
+                        Vector3 offsetVelocity = TouchOffsetVelocity;
+                        TouchOffset = (Vector2)Vector3.SmoothDamp(TouchOffset, TouchOffsetTarget, ref offsetVelocity, SMOOTH_TIME_NONDRAG);
+                        TouchOffsetVelocity = offsetVelocity;
                         var worldPoint = TouchToWorldPoint(Touch);
                         worldPoint = ClampWorldDragPoint(worldPoint + TouchOffset);
                         MoveTowards(worldPoint, SMOOTH_TIME_DRAG);

@@ -209,15 +209,15 @@ namespace RoadTrip.PitStop.Wash {
       if (Touch != null) {
         var root = base.transform.TransformPoint(Offset);
 
-        var mousePosition = ScreenToWorld(Touch.Position);
-        DrawDebugX(mousePosition, Color.red);
+        var touchPosition = ScreenToWorld(Touch.Position);
+        DrawDebugX(touchPosition, Color.red);
 
-        mousePosition = ApplyDragLimit2D(mousePosition);
-        DrawDebugX(mousePosition, Color.green);
+        touchPosition = ApplyDragLimit2D(touchPosition);
+        DrawDebugX(touchPosition, Color.green);
 
         // PD Controller
 
-        var error = mousePosition - root;
+        var error = touchPosition - root;
         var desiredVelocity = (Vector2)error * Response / Time.fixedDeltaTime;
         var errorVelocity = desiredVelocity -
             GetComponent<Rigidbody2D>().velocity;
@@ -310,12 +310,12 @@ namespace RoadTrip.PitStop.Wash {
     /// </summary>
     public virtual bool OnTouchBegan(Touch touch) {
       if (Touch == null) {
-        var vpos = ScreenToWorld(touch.Position);
+        var worldPosition = ScreenToWorld(touch.Position);
         var colliders = GetComponentsInChildren<Collider2D>();
         foreach (var collider in colliders) {
-          if (collider && collider.OverlapPoint(vpos)) {
+          if (collider && collider.OverlapPoint(worldPosition)) {
             Touch = touch;
-            Offset = Transform.InverseTransformPoint(vpos);
+            Offset = Transform.InverseTransformPoint(worldPosition);
             return true;
           }
         }
