@@ -57,7 +57,7 @@ namespace RoadTrip.PitStop.Wash
         private const float SMOOTH_TIME_AUTOAPPLY = 0.125f;
 
         private AudioSet m_AudioSet;
-        private bool bubbleAudio;
+        private bool m_scrubLoopPlaying;
                 
         #endregion
 
@@ -295,9 +295,9 @@ namespace RoadTrip.PitStop.Wash
                 }
                 break;
             case State.ReturningToBucket:
-                if (bubbleAudio) {
+                if (m_scrubLoopPlaying) {
                     AudioSet.FadeOut("Scrub Loop", 0.5f);
-                    bubbleAudio = false;
+                    m_scrubLoopPlaying = false;
                 }
                 RotateTowards( 0f );
                 MoveTowards( Transform.parent.position );
@@ -464,9 +464,9 @@ namespace RoadTrip.PitStop.Wash
 
             if ( IsPulsing && !HasActiveBubbles )
             {
-                float dt = Mathf.PI * ( Time.time - CurrentStateStartTime ) /
+                float theta = Mathf.PI * ( Time.time - CurrentStateStartTime ) /
                     PULSE_PERIOD;
-                float scaleFactor = 1f + Mathf.Sin( dt ) * PULSE_AMP;
+                float scaleFactor = 1f + Mathf.Sin( theta ) * PULSE_AMP;
                 Transform.localScale = scaleFactor * InitialScale;
             }
             else
@@ -558,16 +558,16 @@ namespace RoadTrip.PitStop.Wash
         {
             Vector3 rotation = new Vector3( 0f, 0f,
                 UnityEngine.Random.Range( -180f, 180f ) );
-            GameObject o = BubblePool.Spawn( position, rotation );
+            GameObject go = BubblePool.Spawn( position, rotation );
         
-            WashSoapBubble bubble = o.GetComponent<WashSoapBubble>();
+            WashSoapBubble bubble = go.GetComponent<WashSoapBubble>();
 
             bubble.Transform.parent = this.WashSceneController.CurrentWashingVehicle.MaskTransform;
 
             bubble.RandomInitialSpeed();
             ActiveBubbles.Add( bubble );
 
-            return o;
+            return go;
         }
 
         /// <summary>
@@ -588,23 +588,23 @@ namespace RoadTrip.PitStop.Wash
         {
             Vector3 rotation = new Vector3( 0f, 0f,
                 UnityEngine.Random.Range( -180f, 180f ) );
-            GameObject o = BubblePool.Spawn( position, rotation );
-            WashSoapBubble bubble = o.GetComponent<WashSoapBubble>();
+            GameObject go = BubblePool.Spawn( position, rotation );
+            WashSoapBubble bubble = go.GetComponent<WashSoapBubble>();
             bubble.StuckToCar = false;
 
-            return o;
+            return go;
         }
 
         public GameObject SpawnSoapBubblePop( Vector3 position )
         {
-            GameObject o = BubblePopPool.Spawn( position );
+            GameObject go = BubblePopPool.Spawn( position );
 
             // Play particle system again
-            ParticleSystem particleSystem = o.GetComponentInChildren<ParticleSystem>();
+            ParticleSystem particleSystem = go.GetComponentInChildren<ParticleSystem>();
             particleSystem.Simulate( 0.0001f, true, true );
             particleSystem.Play();
             AudioSet.Play("Pop");
-            return o;
+            return go;
         }
 
         /// <summary>
@@ -623,9 +623,9 @@ namespace RoadTrip.PitStop.Wash
 
         private void ApplyBubbles()
         {
-            if (!bubbleAudio) {
+            if (!m_scrubLoopPlaying) {
                 AudioSet.FadeIn("Scrub Loop", 0.5f);
-                bubbleAudio = true;
+                m_scrubLoopPlaying = true;
             }
             Vector3 hitPoint;
             bool isOverCar = IsOverCar( Transform.position, out hitPoint );
@@ -748,7 +748,7 @@ namespace RoadTrip.PitStop.Wash
                 Vector3 initialPosition = Transform.position +
                     new Vector3( Bounds.size.x * ( UnityEngine.Random.value - 0.5f ),
                         Bounds.size.y * ( UnityEngine.Random.value - 0.5f ),
-                        SMOOTH_TIME_DRAG );
+                        0.1f );
                 SpawnDrip( initialPosition );
                 BubbleDripAccumulator -= 1f;
             }
