@@ -42,7 +42,7 @@ namespace RoadTrip.PitStop.Wash
         protected Bounds m_dragBounds;
 
         // Private Fields
-        private Sparkle mSparkle;
+        private Sparkle m_sparkle;
 
         #endregion
 
@@ -180,7 +180,7 @@ namespace RoadTrip.PitStop.Wash
             }
             WashSceneController.Current = this;
 
-            mSparkle = GetComponentInChildren<Sparkle>();
+            m_sparkle = GetComponentInChildren<Sparkle>();
         }
 
         protected override void OnDisable()
@@ -292,8 +292,8 @@ namespace RoadTrip.PitStop.Wash
                 {
                     dirt = dirtGo.AddComponent<WashDirtSplat>();
                 }
-                Transform transform = dirtGo.GetComponent<Transform>();
-                transform.parent = parent;
+                Transform dirtTransform = dirtGo.GetComponent<Transform>();
+                dirtTransform.parent = parent;
                 if (path.Count == 0)
                 {
                     Destroy(dirtGo);
@@ -305,12 +305,12 @@ namespace RoadTrip.PitStop.Wash
                 position.y += Random.Range(-1.0f / 8 * gridSize.y, 1.0f / 8 * gridSize.y);
                 position.z = parent.position.z - 0.1f; // Right smack behind the vehicle lowest point (use Mask Root instead of Mask Front Surface)
                 path.RemoveAt(pathIndex);
-                transform.position = position;
-                transform.rotation = Quaternion.Euler(0, 0, Random.Range(-180f, 180f));
+                dirtTransform.position = position;
+                dirtTransform.rotation = Quaternion.Euler(0, 0, Random.Range(-180f, 180f));
                 float scale = Random.Range(DirtSplatScaleRange[0], DirtSplatScaleRange[1]);
-                transform.parent = null;
-                transform.localScale = new Vector3(scale, scale, scale);
-                transform.parent = parent;
+                dirtTransform.parent = null;
+                dirtTransform.localScale = new Vector3(scale, scale, scale);
+                dirtTransform.parent = parent;
                 SpawnedDirtSplats.Add(dirt);
             }
         }
@@ -324,7 +324,7 @@ namespace RoadTrip.PitStop.Wash
                 {
                     Debug.Log(string.Format("All clean! - auto exiting, {0:F1}s after idle", AutoExitTime), this);
 
-                    mSparkle.GetComponent<MelvoRo.MeshAnimator>().Play();
+                    m_sparkle.GetComponent<MelvoRo.MeshAnimator>().Play();
 
                     StartCoroutine(ExitScene());
                 }
@@ -334,7 +334,7 @@ namespace RoadTrip.PitStop.Wash
         private IEnumerator ExitScene()
         {
             while (Time.time < LastTouchTime + AutoExitTime ||
-                    mSparkle.GetComponent<MelvoRo.MeshAnimator>().IsPlaying)
+                    m_sparkle.GetComponent<MelvoRo.MeshAnimator>().IsPlaying)
             {
                 yield return null;
             }
@@ -368,13 +368,13 @@ namespace RoadTrip.PitStop.Wash
                         // Check for wheel collisions
                         const float WHEEL_RADIUS = 0.125f;
                         bool hitWheel = false;
-                        Vector2 WheelOffset = point + new Vector3(WHEEL_RADIUS, WHEEL_RADIUS);
-                        Vector2 WheelOffset1 = point + new Vector3(-WHEEL_RADIUS, WHEEL_RADIUS);
-                        Vector2 WheelOffset2 = point + new Vector3(-WHEEL_RADIUS, -WHEEL_RADIUS);
-                        Vector2 WheelOffset3 = point + new Vector3(WHEEL_RADIUS, -WHEEL_RADIUS);
+                        Vector2 upperRight = point + new Vector3(WHEEL_RADIUS, WHEEL_RADIUS);
+                        Vector2 upperLeft = point + new Vector3(-WHEEL_RADIUS, WHEEL_RADIUS);
+                        Vector2 lowerLeft = point + new Vector3(-WHEEL_RADIUS, -WHEEL_RADIUS);
+                        Vector2 lowerRight = point + new Vector3(WHEEL_RADIUS, -WHEEL_RADIUS);
                         foreach (var circle in CurrentWashingVehicle.WheelColliders)
                         {
-                            if (circle.OverlapPoint(WheelOffset) || circle.OverlapPoint(WheelOffset1) || circle.OverlapPoint(WheelOffset2) || circle.OverlapPoint(WheelOffset3))
+                            if (circle.OverlapPoint(upperRight) || circle.OverlapPoint(upperLeft) || circle.OverlapPoint(lowerLeft) || circle.OverlapPoint(lowerRight))
                             {
                                 hitWheel = true;
                                 break;

@@ -81,11 +81,11 @@ namespace RoadTrip.PitStop.Wash {
           m_maskCollider = mask.GetComponent<Collider>();
           // Add mesh collider if none exists
           if (!m_maskCollider) {
-            var mcollider = mask.gameObject.AddComponent<MeshCollider>();
-            mcollider.isTrigger = true;
-            var mfilter = mask.GetComponentInChildren<MeshFilter>(true);
-            mcollider.sharedMesh = mfilter.sharedMesh;
-            m_maskCollider = mcollider;
+            var meshCollider = mask.gameObject.AddComponent<MeshCollider>();
+            meshCollider.isTrigger = true;
+            var meshFilter = mask.GetComponentInChildren<MeshFilter>(true);
+            meshCollider.sharedMesh = meshFilter.sharedMesh;
+            m_maskCollider = meshCollider;
           }
         }
         return m_maskCollider;
