@@ -771,7 +771,7 @@ public class FuelNozzle : MonoBehaviour, IFuelType
 		if ((CurrentState == State.WaitingOnPump && !IsFuelFull) || CurrentState == State.FuelFinished)
 		{
 			float t = Mathf.PI * (Time.time - CurrentStateStartTime) / 0.5f;
-			float f = 1.0f + Mathf.Sin(t) * SMOOTH_TIME_DRAG;
+			float f = 1.0f + Mathf.Sin(t) * 0.1f;
 			this.Transform.localScale = f * InitialScale;
 		}
 		else
