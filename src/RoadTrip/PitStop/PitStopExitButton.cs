@@ -43,8 +43,8 @@ namespace RoadTrip.PitStop {
             }
             else
             {
-                PitStopSceneController psc = GetComponentInParent<PitStopSceneController>();
-                psc.NavigateToAutoExitScene();
+                PitStopSceneController sceneController = GetComponentInParent<PitStopSceneController>();
+                sceneController.NavigateToAutoExitScene();
             }
 
            
