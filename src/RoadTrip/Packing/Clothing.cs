@@ -81,9 +81,9 @@ namespace RoadTrip.Packing
 
 			if (Touch != null && IsAttached)
 			{
-				Vector2 worldPosition = (Vector2)ScreenToWorldPoint(Touch.InitialPosition);
+				Vector2 initialPosition = (Vector2)ScreenToWorldPoint(Touch.InitialPosition);
 				Vector2 currentPosition = (Vector2)ScreenToWorldPoint(Touch.Position);
-				float distanceSquared = (worldPosition - currentPosition).sqrMagnitude;
+				float distanceSquared = (initialPosition - currentPosition).sqrMagnitude;
 
 				if (distanceSquared > DetachDistance * DetachDistance)
 				{
@@ -103,10 +103,10 @@ namespace RoadTrip.Packing
 
 		protected override void SetState(State newState)
 		{
-			State currentState = CurrentState;
+			State previousState = CurrentState;
 			base.SetState(newState);
 
-			if (currentState != CurrentState)
+			if (previousState != CurrentState)
 			{
 				if (CurrentState == State.Dropped)
 				{

@@ -553,8 +553,8 @@ namespace RoadTrip.Packing
 				if (time < 0.25f)
 				{
 					float scaleY = 1f - 1.5f * time;
-					Vector3 NormalVisualsScale = new Vector3(1f, scaleY, 1f);
-					NormalVisuals.transform.localScale = NormalVisualsScale;
+					Vector3 normalVisualsScale = new Vector3(1f, scaleY, 1f);
+					NormalVisuals.transform.localScale = normalVisualsScale;
 				}
 				else
 				{
@@ -563,8 +563,8 @@ namespace RoadTrip.Packing
 					float scaleDiff = Mathf.Sin(time * 2f * Mathf.PI) * 0.5f * Mathf.Max(0f, 1f - time);
 					float scaleXWide = 1f + scaleDiff;
 					float scaleYWide = 1f - scaleDiff;
-					Vector3 FoldedVisualsScale = new Vector3(scaleXWide, scaleYWide, 1f);
-					FoldedVisuals.transform.localScale = FoldedVisualsScale;
+					Vector3 foldedVisualsScale = new Vector3(scaleXWide, scaleYWide, 1f);
+					FoldedVisuals.transform.localScale = foldedVisualsScale;
 				}
 			}
 			else if (CurrentState == State.TopOfSuitcase && CanFold)

@@ -12,8 +12,8 @@ namespace RoadTrip.Packing
 			Vector2 previousPosition = (Vector2)ScreenToWorldPoint(camera, referenceObject, touch.PreviousPosition);
 			Vector2 currentPosition = (Vector2)ScreenToWorldPoint(camera, referenceObject, touch.Position);
 			float distanceSqr = (previousPosition - currentPosition).sqrMagnitude;
-			float angleDiffSqr = (targetPosition - currentPosition).sqrMagnitude;
-			return distanceSqr < 0.01f && angleDiffSqr < 0.09f;
+			float movedDistanceSqr = (targetPosition - currentPosition).sqrMagnitude;
+			return distanceSqr < 0.01f && movedDistanceSqr < 0.09f;
 		}
 
 		private static Vector3 ScreenToWorldPoint(Camera camera, Transform referenceObject, Vector3 screenPoint)
