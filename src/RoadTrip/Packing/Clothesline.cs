@@ -480,10 +480,10 @@ namespace RoadTrip.Packing
             int preClothingJointIndex = Joints.FindIndex((DistanceJoint2D other) => { return other == preClothingJoint; });
 
             float additionalDistance = 0.0f;
-            int joingIndex;
-            for (joingIndex = preClothingJointIndex + 1; joingIndex < Joints.Count; ++joingIndex)
+            int jointIndex;
+            for (jointIndex = preClothingJointIndex + 1; jointIndex < Joints.Count; ++jointIndex)
             {
-                DistanceJoint2D currentJoint = Joints[joingIndex];
+                DistanceJoint2D currentJoint = Joints[jointIndex];
                 additionalDistance += currentJoint.distance;
 
                 if (currentJoint.gameObject.activeInHierarchy && currentJoint != detachJoint)
@@ -496,9 +496,9 @@ namespace RoadTrip.Packing
 
 
             detachJoint.connectedBody = null;
-            Joints[joingIndex].connectedBody = (Joints[joingIndex - 1] == detachJoint ? preClothingJoint : Joints[joingIndex - 1]).GetComponent<Rigidbody2D>();
-            Joints[joingIndex].connectedAnchor = Vector2.zero;
-            Joints[joingIndex].distance = Joints[0].distance;
+            Joints[jointIndex].connectedBody = (Joints[jointIndex - 1] == detachJoint ? preClothingJoint : Joints[jointIndex - 1]).GetComponent<Rigidbody2D>();
+            Joints[jointIndex].connectedAnchor = Vector2.zero;
+            Joints[jointIndex].distance = Joints[0].distance;
             detachJoint.enabled = false;
             Joints.RemoveAt(preClothingJointIndex + 1);
 
@@ -529,9 +529,9 @@ namespace RoadTrip.Packing
                 ClothingSpawnList = new List<Clothing>();
             }
 
-            if (ClothingSpawnList.FindIndex((Clothing obj) => { return obj.ObjectType == clothing.ObjectType; }) < 0)
+            if (ClothingSpawnList.FindIndex((Clothing other) => { return other.ObjectType == clothing.ObjectType; }) < 0)
             {
-                Clothing sampleClothing = AllClothing.Find((Clothing obj) => { return obj.ObjectType == clothing.ObjectType; });
+                Clothing sampleClothing = AllClothing.Find((Clothing other) => { return other.ObjectType == clothing.ObjectType; });
                 if (sampleClothing)
                 {
                     ClothingSpawnList.Add(sampleClothing);
@@ -559,8 +559,7 @@ namespace RoadTrip.Packing
             Transform accessoryTransform = newObject.GetComponent<Transform>();
             accessoryTransform.parent = AccessorySpawn;
             accessoryTransform.localPosition = Vector3.zero;
-            PackableObject result = newObject.GetComponent<PackableObject>();
-            return result;
+            return newObject.GetComponent<PackableObject>();
         } // method SpawnAccessory
 
         /// <summary>
@@ -692,9 +691,9 @@ namespace RoadTrip.Packing
             }
 
             // Calculate the line these joints create
-            Rigidbody2D leftClothesline2D = Joints[leftJointIndex].GetComponent<Rigidbody2D>();
+            Rigidbody2D leftJointBody = Joints[leftJointIndex].GetComponent<Rigidbody2D>();
             DistanceJoint2D rightJoint = Joints[rightJointIndex];
-            Vector3 lineDirection = rightJoint.transform.position - leftClothesline2D.transform.position;
+            Vector3 lineDirection = rightJoint.transform.position - leftJointBody.transform.position;
 
             float totalJointDistance = 0.0f;
             for (int jointIndex = leftJointIndex + 1; jointIndex <= rightJointIndex; ++jointIndex)
@@ -705,11 +704,11 @@ namespace RoadTrip.Packing
                 }
             }
 
-            float connectionPointT = (baseLineClothingX - leftClothesline2D.transform.position.x) / lineDirection.x;
-            newClothingTransform.position = leftClothesline2D.transform.position + (connectionPointT * lineDirection);
+            float connectionPointT = (baseLineClothingX - leftJointBody.transform.position.x) / lineDirection.x;
+            newClothingTransform.position = leftJointBody.transform.position + (connectionPointT * lineDirection);
             newClothingTransform.right = lineDirection.normalized;
 
-            newClothingJoint.connectedBody = leftClothesline2D;
+            newClothingJoint.connectedBody = leftJointBody;
             newClothingJoint.distance = totalJointDistance * connectionPointT + newClothing.AnchorOffsetLeft.x;
 
             // Connect the right side of the line to this clothing
@@ -739,10 +738,10 @@ namespace RoadTrip.Packing
         {
             GameObject newClothespin = Instantiate(SampleClothespin);
             newClothespin.name = string.Format("{0} on {1}", SampleClothespin.name, clothing.name);
-            Transform clotheSpinTransform = newClothespin.GetComponent<Transform>();
-            clotheSpinTransform.parent = clothing;
-            clotheSpinTransform.localPosition = new Vector3(offset.x, offset.y, -0.001f);
-            clotheSpinTransform.localRotation = Quaternion.identity;
+            Transform clothespinTransform = newClothespin.GetComponent<Transform>();
+            clothespinTransform.parent = clothing;
+            clothespinTransform.localPosition = new Vector3(offset.x, offset.y, -0.001f);
+            clothespinTransform.localRotation = Quaternion.identity;
         } // method AttachClothespin
 
         /// <summary>
