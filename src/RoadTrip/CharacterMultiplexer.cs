@@ -45,15 +45,15 @@ namespace RoadTrip
             Component[] components = GetComponentsInChildren(typeof(ICharacter), true);
             foreach (ICharacter character in components)
             {
-                Component compy = (Component)character;
+                Component characterComponent = (Component)character;
                 if (character.CharacterType == type)
                 {
-                    compy.gameObject.SetActive(true);
+                    characterComponent.gameObject.SetActive(true);
                     foundIt = character;
                 }
                 else
                 {
-                    compy.gameObject.SetActive(false);
+                    characterComponent.gameObject.SetActive(false);
                 }
             }
 

@@ -14,19 +14,19 @@ namespace RoadTrip
         public void UpdateCollider()
         {
             var points = 5;
-            var arr = new System.Collections.Generic.List<Vector2>();
+            var path = new System.Collections.Generic.List<Vector2>();
                 
             for (var i = 0; i < points; i++)
             {
                 float t = (float) i / (float) (points - 1);
-                arr.Add(CalculateBezierPoint(t, PointA, AbsoluteControlA, AbsoluteControlB, PointB));
+                path.Add(CalculateBezierPoint(t, PointA, AbsoluteControlA, AbsoluteControlB, PointB));
             }
                 
-            arr.Add(PointC);
+            path.Add(PointC);
                 
             PolygonCollider2D poly = GetComponent<PolygonCollider2D>();
                 
-            poly.SetPath(0, arr.ToArray());
+            poly.SetPath(0, path.ToArray());
         }
 
         private Vector2 Offset
