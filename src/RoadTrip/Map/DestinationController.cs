@@ -43,9 +43,7 @@ namespace RoadTrip.Map
 
             set
             {
-                var oldValue = m_CharacterType;
-                var newValue = value;
-                if (oldValue != newValue)
+                if (m_CharacterType != value)
                 {
                     m_CharacterType = value;
                     this.ChangeCharacter();
@@ -62,9 +60,7 @@ namespace RoadTrip.Map
 
             set
             {
-                var oldValue = m_LocationType;
-                var newValue = value;
-                if (oldValue != newValue)
+                if (m_LocationType != value)
                 {
                     m_LocationType = value;
                     this.ChangeLocation();

@@ -146,15 +146,15 @@ namespace RoadTrip.Map
             }
 
             var destinations = GetComponentsInChildren<DestinationController>(true);
-            foreach (var UIObject in destinations)
+            foreach (var destinationController in destinations)
             {
                 //assigns the three randomly chosen numbers above into 1 character, 1 destination = 3 choices.
                 var character = characterList[0];
                 characterList.RemoveAt(0);
-                UIObject.CharacterType = (CharacterType)character;
+                destinationController.CharacterType = (CharacterType)character;
                 var destination = destinationList[0];
                 destinationList.RemoveAt(0);
-                UIObject.LocationType = (LocationType)destination;
+                destinationController.LocationType = (LocationType)destination;
             }
         }
 
