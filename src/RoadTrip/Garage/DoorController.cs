@@ -46,13 +46,12 @@ namespace RoadTrip.Garage
 			}
 			protected set
 			{
-				DoorState state = m_State;
-				DoorState doorState = value;
-				if (state != doorState)
+				DoorState oldState = m_State;
+				if (oldState != value)
 				{
-					OnStateWillChange(state, doorState);
+					OnStateWillChange(oldState, value);
 					m_State = value;
-					OnStateDidChange(state, doorState);
+					OnStateDidChange(oldState, value);
 				}
 			}
 		}
@@ -190,10 +189,10 @@ namespace RoadTrip.Garage
 				Debug.Log("Could not find garage mask", this);
 				return;
 			}
-			Bounds b = garageMaskRenderer.bounds;
+			Bounds maskBounds = garageMaskRenderer.bounds;
 			Transform doorTransform = base.transform;
-			ClosedPosition = new Vector3(b.center.x, b.min.y, doorTransform.position.z);
-			OpenPosition = new Vector3(b.center.x, b.max.y, doorTransform.position.z);
+			ClosedPosition = new Vector3(maskBounds.center.x, maskBounds.min.y, doorTransform.position.z);
+			OpenPosition = new Vector3(maskBounds.center.x, maskBounds.max.y, doorTransform.position.z);
 		}
 
 		private void OnOpening()

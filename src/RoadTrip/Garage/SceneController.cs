@@ -129,8 +129,8 @@ namespace RoadTrip.Garage
 
 		private IEnumerator InitCamera()
 		{
-			var transformReference = this.transform.Find("ContentArea");
-			var contentArea = transformReference.GetComponent<BoxCollider2D>().bounds;
+			var contentAreaTransform = this.transform.Find("ContentArea");
+			var contentArea = contentAreaTransform.GetComponent<BoxCollider2D>().bounds;
 
 			var camera = Camera.main;
 			var cameraTransform = camera.GetComponent<Transform>();
