@@ -230,7 +230,7 @@ namespace RoadTrip.Destination
 
                 if (LocationGreetings != null)
                 {
-                    LocationGreeting locGreet = LocationGreetings.Find(obj => obj.LocationType == locType);
+                    LocationGreeting locGreet = LocationGreetings.Find(locationGreeting => locationGreeting.LocationType == locType);
 
                     if (locGreet != null && locGreet.Greetings != null && locGreet.Greetings.Count > 0)
                     {

@@ -6,9 +6,8 @@ using PelneTra;
 using DradeFen;
 using RoadTrip.Core;
 using RoadTrip.Driving;
-using Buf = JalteTra;
+using JalteTra;
 using Nav = SagoNavigation;
-using N = SagoNavigation;
 
 namespace RoadTrip.Destination
 {
@@ -30,7 +29,7 @@ namespace RoadTrip.Destination
 		[SerializeField()]
 		protected GameObject m_photosPrefab;
 
-		Buf.AudioSet m_AudioSet;
+		AudioSet m_AudioSet;
 
 		private Vector3 m_photoVelocity;
 
@@ -88,11 +87,11 @@ namespace RoadTrip.Destination
 			}
 		}
 
-		public Buf.AudioSet AudioSet
+		public AudioSet AudioSet
 		{
 			get
 			{
-				m_AudioSet = m_AudioSet ?? GetComponentInChildren<Buf.AudioSet>();
+				m_AudioSet = m_AudioSet ?? GetComponentInChildren<AudioSet>();
 				return m_AudioSet;
 			}
 		}
@@ -311,9 +310,9 @@ namespace RoadTrip.Destination
 
 			case State.Navigate:
 				if (Nav.SceneNavigator.Instance != null) {
-					N.FadeTransition fadeTransition = N.FadeTransition.Create ();
+					Nav.FadeTransition fadeTransition = Nav.FadeTransition.Create ();
 					fadeTransition.Duration = 1f;
-					N.SceneNavigator.Instance.NavigateToScene (NextScene, fadeTransition, null, null, true, true);
+					Nav.SceneNavigator.Instance.NavigateToScene (NextScene, fadeTransition, null, null, true, true);
 
 					if (Audio)
 						Audio.StopPlayback ();
@@ -330,7 +329,7 @@ namespace RoadTrip.Destination
 			if(!Application.isPlaying) return;
 			if(!SpawnedCharacters && CharactersPrefab && CharactersLocation)
 			{
-				GameObject newCharacter = (GameObject)Instantiate(CharactersPrefab);
+				GameObject newCharacter = Instantiate(CharactersPrefab);
 				SpawnedCharacters = newCharacter.transform;
 				SpawnedCharacters.parent = CharactersLocation.transform;
 				SpawnedCharacters.localPosition = Vector3.zero;
@@ -342,7 +341,7 @@ namespace RoadTrip.Destination
 			if(!Application.isPlaying) yield break;
 			if(!SpawnedPhoto && PhotosPrefab)
 			{
-				GameObject newPhoto = (GameObject)Instantiate(PhotosPrefab);
+				GameObject newPhoto = Instantiate(PhotosPrefab);
 				Transform newPhotoTransform = newPhoto.transform;
 				newPhotoTransform.parent = Camera.main.GetComponent<Transform>();
 				newPhotoTransform.localPosition = new Vector3(0, 0, -10);
@@ -502,9 +501,9 @@ namespace RoadTrip.Destination
 			Transform newFlashTransform = newFlash.GetComponent<Transform>();
 			newFlashTransform.parent = camera.GetComponent<Transform>();
 			newFlashTransform.localPosition = new Vector3(0, 0, camZ);
-			PhotoFlash pf = newFlash.AddComponent<PhotoFlash>();
-			pf.Camera = camera;
-			return pf;
+			PhotoFlash flash = newFlash.AddComponent<PhotoFlash>();
+			flash.Camera = camera;
+			return flash;
 		}
 
 		Material CreateMaterial()
