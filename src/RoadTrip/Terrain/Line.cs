@@ -68,8 +68,8 @@ namespace RoadTrip.Terrain
                 float length = 0.0f;
                 
                 // Length and Spacing are affected by TileCurve Details
-                float resolution = this.GetLength(this.Resolution);
-                float spacing = this.GetSpacing(resolution, this.Spacing);
+                float curveLength = this.GetLength(this.Resolution);
+                float spacing = this.GetSpacing(curveLength, this.Spacing);
                 
                 Vector2 prevPos = curve.PointAt(0.0f);
                 bool removeLastVert = true;
@@ -198,8 +198,7 @@ namespace RoadTrip.Terrain
             float count = length / target;
             float floor = Mathf.Floor(count);
             
-            float spacing = count / floor * target;
-            return spacing;
+            return count / floor * target;
         }
     }
 }

@@ -328,16 +328,16 @@ namespace RoadTrip.Terrain
             this.State = ControllerState.BuildingTrip;
             Debug.Log("New trip: " + tripItem.m_description);
             
-            foreach (MultiTripItem n in this.TripBuilders)
+            foreach (MultiTripItem item in this.TripBuilders)
             {
-                if (n.m_description == tripItem.m_description)
+                if (item.m_description == tripItem.m_description)
                 {
-                    n.m_tripBuilder.gameObject.SetActive(true);
+                    item.m_tripBuilder.gameObject.SetActive(true);
                 }
                 else
                 {
-                    n.m_tripBuilder.DeleteGeneratedTrip();
-                    n.m_tripBuilder.gameObject.SetActive(false);
+                    item.m_tripBuilder.DeleteGeneratedTrip();
+                    item.m_tripBuilder.gameObject.SetActive(false);
                 }
             }
             

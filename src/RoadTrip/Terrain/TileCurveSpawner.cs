@@ -139,19 +139,19 @@ namespace RoadTrip.Terrain
 
 			Gizmos.color = new Color(0.9f, 0.5f, 0.2f, 0.325f);
 
-			TileCurvePointsEnumerator pEnum = tileCurve.GetPointsEnumerator(4.0f, SpawnRangeX);
+			TileCurvePointsEnumerator enumerator = tileCurve.GetPointsEnumerator(4.0f, SpawnRangeX);
 
 			Vector3 offsetMin = new Vector3(0.0f, SpawnOffsetRangeY[0], 0.0f);
 			Vector3 offsetMax = new Vector3(0.0f, SpawnOffsetRangeY[1], 0.0f);
 
-			if (pEnum.MoveNext())
+			if (enumerator.MoveNext())
 			{
-				Vector3 curPos = trans.TransformPoint((Vector2)pEnum.Current);
+				Vector3 curPos = trans.TransformPoint((Vector2)enumerator.Current);
 				curPos.z = trans.position.z - 0.01f;
-				while (pEnum.MoveNext())
+				while (enumerator.MoveNext())
 				{
 					Vector3 prevPos = curPos;
-					curPos = trans.TransformPoint((Vector2)pEnum.Current);
+					curPos = trans.TransformPoint((Vector2)enumerator.Current);
 					curPos.z = trans.position.z;
 					Gizmos.DrawLine(prevPos + offsetMin, curPos + offsetMin);
 					Gizmos.DrawLine(prevPos + offsetMax, curPos + offsetMax);
@@ -205,38 +205,38 @@ namespace RoadTrip.Terrain
 
 					List<TripDistanceSpawnConfig> landmarksToSpawn = TripDistanceSpawnSet.GetTripDistanceToSpawn(minSpawnDist, maxSpawnDist, tripDistance);
 				
-					foreach (TripDistanceSpawnConfig c in landmarksToSpawn)
+					foreach (TripDistanceSpawnConfig landmark in landmarksToSpawn)
 					{
-						if (c == null || c.Prefab == null)
+						if (landmark == null || landmark.Prefab == null)
 						{
 							continue;
 						}
 
 						float tileMinDist = minDist / tripDistance;
 						float tileMaxDist = maxDist / tripDistance;
-						float xInRange = Mathf.InverseLerp(tileMinDist, tileMaxDist, c.DistancePercentage);
+						float xInRange = Mathf.InverseLerp(tileMinDist, tileMaxDist, landmark.DistancePercentage);
 
-						if (PreventOverlapX && c.Width > 0.0f)
+						if (PreventOverlapX && landmark.Width > 0.0f)
 						{
-							float objectWidthWorld = c.Width; 
+							float objectWidthWorld = landmark.Width; 
 							float objectWidthLocal = objectWidthWorld / spawnDistance;
 							Vector2 excludeRange = new Vector2(xInRange - (0.5f * objectWidthLocal), xInRange + (0.5f * objectWidthLocal));
 							ExcludeRange(validSpawnRanges, excludeRange);
 						}
 
-						GameObject obj;
+						GameObject spawnedObj;
 						if (Application.isPlaying)
 						{
-							obj = UnityEngine.Object.Instantiate(c.Prefab, Vector3.zero, Quaternion.identity);
+							spawnedObj = UnityEngine.Object.Instantiate(landmark.Prefab, Vector3.zero, Quaternion.identity);
 						}
 						else
 						{
-							obj = UnityEngine.Object.Instantiate(c.Prefab, Vector3.zero, Quaternion.identity);
+							spawnedObj = UnityEngine.Object.Instantiate(landmark.Prefab, Vector3.zero, Quaternion.identity);
 						}
 
-						obj.name = string.Format("{0} - {1}", c.Prefab.name, c.DistancePercentage);
+						spawnedObj.name = string.Format("{0} - {1}", landmark.Prefab.name, landmark.DistancePercentage);
 
-						Transform spawnedObjTrans = obj.transform;
+						Transform spawnedObjTrans = spawnedObj.transform;
 						spawnedObjTrans.parent = spawnRootTrans;
 
 						Vector2 spawnPos = tileCurve.PointAt(xInRange);
@@ -307,17 +307,17 @@ namespace RoadTrip.Terrain
 
 							contentToSpawn.OnSpawn();
 
-							GameObject obj;
+							GameObject spawnedObj;
 							if (Application.isPlaying)
 							{
-								obj = UnityEngine.Object.Instantiate(contentToSpawn.Prefab, Vector3.zero, Quaternion.identity);
+								spawnedObj = UnityEngine.Object.Instantiate(contentToSpawn.Prefab, Vector3.zero, Quaternion.identity);
 							}
 							else
 							{
-								obj = UnityEngine.Object.Instantiate(contentToSpawn.Prefab, Vector3.zero, Quaternion.identity);
+								spawnedObj = UnityEngine.Object.Instantiate(contentToSpawn.Prefab, Vector3.zero, Quaternion.identity);
 							}
 
-							Transform spawnedObjTrans = obj.transform;
+							Transform spawnedObjTrans = spawnedObj.transform;
 							spawnedObjTrans.parent = spawnRootTrans;
 
 							Vector2 spawnPos = tileCurve.PointAt(spawnPointX);

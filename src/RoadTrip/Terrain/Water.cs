@@ -249,10 +249,10 @@ namespace RoadTrip.Terrain
         {
             get
             {
-                var tileCurve = Transform.parent.GetComponentInChildren<Road>();
-                if (tileCurve)
+                var road = Transform.parent.GetComponentInChildren<Road>();
+                if (road)
                 {
-                    return RoadResolutionScale * tileCurve.Resolution;
+                    return RoadResolutionScale * road.Resolution;
                 }
                 else
                 {
@@ -658,15 +658,15 @@ namespace RoadTrip.Terrain
                     // Gravity acts
                     targetVelocity += GravityScale * Physics2D.gravity.y * Time.fixedDeltaTime;
                     // Bouncy down
-                    float b = BounceDown * (WaterLevel - y) * Time.fixedDeltaTime;
-                    targetVelocity += b;
+                    float bounce = BounceDown * (WaterLevel - y) * Time.fixedDeltaTime;
+                    targetVelocity += bounce;
                 }
                 else
                 {
                     // Under the water
                     // Buoyancy acts
-                    float b = BounceUp * (WaterLevel - y) * Time.fixedDeltaTime;
-                    targetVelocity += b;
+                    float bounce = BounceUp * (WaterLevel - y) * Time.fixedDeltaTime;
+                    targetVelocity += bounce;
                 }
 
                 // Bounce with two neighbours
@@ -820,10 +820,10 @@ namespace RoadTrip.Terrain
                     continue;
                 }
                 float y = m_waterPointPositions[i].y;
-                float velocity2 = m_waterPointVelocities[i];
-                velocity2 += force;
-                velocity2 = ClampVelocity(velocity2);
-                m_waterPointVelocities[i] = velocity2;
+                float pointVelocity = m_waterPointVelocities[i];
+                pointVelocity += force;
+                pointVelocity = ClampVelocity(pointVelocity);
+                m_waterPointVelocities[i] = pointVelocity;
                 if (force >= CollisionSplashMinV) { Splash(x, y, velocity); }
             }
         }
